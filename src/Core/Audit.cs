@@ -84,7 +84,7 @@ public static class Audit
             if (anchor.Kind == AnchorKind.Camera)
             {
                 if (!VanillaBoxes.Cameras.TryGetValue(s.Drives, out var c)) return null;  // a camera we did not measure: do not guess
-                pivot = c.At; baked = c.Yaw;
+                pivot = c.Pos; baked = c.YawDeg;
             }
             else if (anchor.Kind == AnchorKind.Floor)
             {
@@ -112,7 +112,7 @@ public static class Audit
     /// </summary>
     public static bool HornTouchesPanel(HullId id, Vec3 pivot)
     {
-        if (id == HullId.Mothership || id == HullId.HangarShip)
+        if (id == HullId.Mothership || id == HullId.Vanilla)
         {
             var face = id == HullId.Mothership ? Mothership.Grow(HornLayout.VanillaFace) : HornLayout.VanillaFace;
             return (pivot - new Vec3(0.1501f, 0, 0)).Near(face, 0.025f);

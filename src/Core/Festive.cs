@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using NewShip.Vanilla;
 
 namespace NewShip.Core;
 
@@ -63,7 +62,7 @@ public static class Festive
     /// from its sockets, walls from its interior, eaves and roofs from its body.</summary>
     public static Room RoomOf(HullId id)
     {
-        if (id == HullId.Ship) return VanillaRoom(false);
+        if (id == HullId.Vanilla) return VanillaRoom(false);
         if (id == HullId.Mothership) return VanillaRoom(true);
         var h = Catalog.Get(id);
         // For will then cache an empty list for this id.
@@ -202,7 +201,7 @@ public static class Festive
     /// same gate, deltas carrying her furniture.</summary>
     static Room VanillaRoom(bool mother)
     {
-        var inner = Vanilla.Vanilla.InnerRoom;
+        var inner = Vanilla.InnerRoom;
         // The ship gets no deltas, so each TryGetValue leaves its delta at its default.
         var deltas = mother ? Mothership.MoveDeltas(path => MeshBounds(path)) : new Dictionary<string, Vec3>();
         // k scales the heights for the mothership. For example, the ceiling 4.55 becomes 6.825 and
@@ -212,7 +211,7 @@ public static class Festive
         var ceil = 4.55f * k;
         var r = new Room
         {
-            Hull = mother ? HullId.Mothership : HullId.Ship,
+            Hull = mother ? HullId.Mothership : HullId.Vanilla,
             Inside = inside,
             CeilingAt = _ => ceil,
             GarlandY = 3.75f * k,
@@ -237,7 +236,7 @@ public static class Festive
                     r.Bodies.Add(($"{path}/{p.Name}", b));
             }
         }
-        var rack = mother ? Mothership.SuitRack : Vanilla.Vanilla.SuitRackOffset;
+        var rack = mother ? Mothership.SuitRack : Vanilla.SuitRackOffset;
         // The rack box hangs 1.9 below the rack point and rises 0.2 above it. It spans the rack's
         // 2.34 length plus 0.3 at each end.
         r.Bodies.Add(("SuitRack", Box3.FromMinMax(
@@ -265,7 +264,7 @@ public static class Festive
         r.RunX0 = inside.Min.X + 1.25f;
         r.RunX1 = inside.Max.X - .8f;
 
-        Vec3 Map(Vec3 p) => mother ? Mothership.Point(p) : p;
+        Vec3 Map(Vec3 p) => mother ? Mothership.Grow(p) : p;
         var ep = Map(new Vec3(-7.4f, 4.75f, -10.6f));
         var ep2 = Map(new Vec3(9.6f, 4.75f, -2.75f));
         r.EaveX0 = ep.X; r.EaveX1 = ep2.X; r.EaveY = ep.Y;
