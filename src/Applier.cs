@@ -240,6 +240,9 @@ namespace NewShip
                 m.T.position = ship.TransformPoint(m.Pos);
                 m.T.rotation = ship.rotation * m.Rot;
                 m.T.localScale = m.LocalScale * (m.Scale * m.ParentScale / ScaleIn(ship, m.T.parent));
+                // A piece the game keeps glued to the ship by offsets (closet, cabinet, bunks) takes its new place as them.
+                var glued = m.T.GetComponent<AutoParentToShip>();
+                if (glued != null) { glued.positionOffset = m.Pos; glued.rotationOffset = m.Rot.eulerAngles; }
             }
         }
 

@@ -7,7 +7,7 @@ namespace NewShip
     // from the stock ship. Only the first Keep of an object counts.
     internal static class Restore
     {
-        private struct Pose { public Vector3 Pos, Scale; public Quaternion Rot; public bool Active; }
+        private struct Pose { public Vector3 Pos, Scale, Offset, Euler; public Quaternion Rot; public bool Active; }
 
         private static readonly Dictionary<Transform, Pose> poses = new Dictionary<Transform, Pose>();
         private static readonly Dictionary<Renderer, bool> shown = new Dictionary<Renderer, bool>();
@@ -16,7 +16,11 @@ namespace NewShip
         internal static void Keep(Transform t)
         {
             if (t != null && !poses.ContainsKey(t))
-                poses[t] = new Pose { Pos = t.localPosition, Rot = t.localRotation, Scale = t.localScale, Active = t.gameObject.activeSelf };
+            {
+                var glued = t.GetComponent<AutoParentToShip>();
+                poses[t] = new Pose { Pos = t.localPosition, Rot = t.localRotation, Scale = t.localScale, Active = t.gameObject.activeSelf,
+                                      Offset = glued != null ? glued.positionOffset : default, Euler = glued != null ? glued.rotationOffset : default };
+            }
         }
 
         internal static void Keep(Renderer r)
@@ -42,6 +46,8 @@ namespace NewShip
                 t.localRotation = kv.Value.Rot;
                 t.localScale = kv.Value.Scale;
                 if (t.gameObject.activeSelf != kv.Value.Active) t.gameObject.SetActive(kv.Value.Active);
+                var glued = t.GetComponent<AutoParentToShip>();
+                if (glued != null) { glued.positionOffset = kv.Value.Offset; glued.rotationOffset = kv.Value.Euler; }
             }
             foreach (var kv in shown) if (kv.Key != null) kv.Key.enabled = kv.Value;
             foreach (var kv in solids)
