@@ -15,7 +15,7 @@ using Object = UnityEngine.Object;
 
 internal static class Program
 {
-    private const string Help = "commands: menu | press N [option] | frames N | land | leave | deliver NAME | move NAME x y z | scrap x y z | play record | save | dump [path] | quit";
+    private const string Help = "commands: menu | press N [option] | frames N | land | leave | deliver NAME | move NAME x y z | scrap x y z | play record | save | round | dump [path] | quit";
     private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
 
     private static int Main(string[] args)
@@ -141,6 +141,10 @@ internal static class Program
                 trigger.TriggerAnimation(GameNetworkManager.Instance.localPlayerController);
                 Console.WriteLine($"record player {(trigger.boolValue ? "on" : "off")}, playing {(trigger.boolValue ? trigger.playWhileTrue?.name : "nothing")}");
                 break;
+            case "round":   // the next round, as a new lobby starts one: StartOfRound.Start again
+                typeof(StartOfRound).GetMethod("Start", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(sor, null);
+                Console.WriteLine("a new round started");
+                break;
             case "save":
                 var gnm = GameNetworkManager.Instance;
                 if (!gnm.isHostingGame) { Console.WriteLine("only the host saves"); break; }
@@ -182,7 +186,7 @@ internal static class Program
         return id;
     }
 
-    /// One line an object (name, active, world position, scale, enabled renderers, colliders and lights), then its children
+    /// One line an object (name, active, world position, scale, enabled renderers and their glow, colliders and lights), then its children
     private static void Dump(Transform t, int depth)
     {
         var go = t.gameObject;
@@ -193,7 +197,12 @@ internal static class Program
         foreach (var c in go.GetComponentsInChildren<Component>(true).Where(c => c.gameObject == go))
             switch (c)
             {
-                case Renderer r when r.enabled: line.Append(" | mesh ").Append(r.bounds.size); break;
+                case Renderer r when r.enabled:
+                    line.Append(" | mesh ").Append(r.bounds.size);
+                    var block = new MaterialPropertyBlock();
+                    r.GetPropertyBlock(block, 1);   // a bulb's lit glass
+                    if (block.GetColor("_EmissiveColor") is var glow && glow.r + glow.g + glow.b > 0f) line.Append(" glow ").Append(glow);
+                    break;
                 case Collider col when col.enabled:
                     line.Append(col.isTrigger ? " | trigger " : " | collider ").Append(col.bounds.center).Append(' ').Append(col.bounds.size).Append(" L").Append(go.layer);
                     break;

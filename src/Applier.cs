@@ -285,4 +285,18 @@ namespace NewShip
             if (spec.Id == HullId.BattleBus) hull.AddComponent<BusRig>();
         }
     }
+
+    // A teleporter pad placed, reset or spawned at its saved spot drags its button along: the buttons go back to their spots.
+    [HarmonyPatch]
+    internal static class ButtonsFollow
+    {
+        private static IEnumerable<System.Reflection.MethodBase> TargetMethods()
+        {
+            yield return AccessTools.Method(typeof(ShipBuildModeManager), "PlaceShipObject");
+            yield return AccessTools.Method(typeof(ShipBuildModeManager), "ResetShipObjectToDefaultPosition");
+            yield return AccessTools.Method(typeof(StartOfRound), "SpawnUnlockable");
+        }
+
+        private static void Postfix() => OtherAttachments.ApplyAll();
+    }
 }

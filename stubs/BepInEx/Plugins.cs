@@ -122,8 +122,10 @@ namespace BepInEx.Bootstrap
                 catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
                 foreach (var type in types)
                 {
+                    // Only plug-in classes have their attributes read: other types' attributes may need assemblies not beside them.
+                    if (type.IsAbstract || !type.IsSubclassOf(typeof(BaseUnityPlugin))) continue;
                     var meta = type.GetCustomAttribute<BepInPlugin>();
-                    if (meta == null || type.IsAbstract || !type.IsSubclassOf(typeof(BaseUnityPlugin)) || PluginInfos.ContainsKey(meta.GUID)) continue;
+                    if (meta == null || PluginInfos.ContainsKey(meta.GUID)) continue;
                     var info = new PluginInfo { Metadata = meta, Location = path };
                     PluginInfos[meta.GUID] = info;
                     found.Add((type, info));
