@@ -30,12 +30,10 @@ namespace BepInEx.Configuration
         public ConfigDefinition Definition { get; internal set; }
         public ConfigDescription Description { get; internal set; }
         public abstract Type SettingType { get; }
-        public abstract object BoxedValue { get; set; }
+        public abstract object BoxedValue { get; }
         public object DefaultValue { get; internal set; }
 
         public string GetSerializedValue() => Convert.ToString(BoxedValue, CultureInfo.InvariantCulture);
-
-        public void SetSerializedValue(string text) { BoxedValue = Parse(text); }
 
         internal object Parse(string text)
         {
@@ -64,7 +62,7 @@ namespace BepInEx.Configuration
             }
         }
 
-        public override object BoxedValue { get => Value; set => Value = (T)value; }
+        public override object BoxedValue => Value;
 
         internal void Load(T v) { value = v; }
     }

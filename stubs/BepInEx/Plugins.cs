@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using BepInEx.Bootstrap;
 using BepInEx.Configuration;
 using BepInEx.Logging;
 using UnityEngine;
@@ -27,33 +26,23 @@ namespace BepInEx
         }
     }
 
-    /// <summary>Recorded only; the stand-in loads plug-ins in the order it finds them.</summary>
+    /// <summary>Ignored: the stand-in loads plug-ins in the order it finds them.</summary>
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class BepInDependency : Attribute
     {
         [Flags]
         public enum DependencyFlags { HardDependency = 1, SoftDependency = 2 }
 
-        public string DependencyGUID { get; }
-        public DependencyFlags Flags { get; }
-
-        public BepInDependency(string DependencyGUID, DependencyFlags Flags = DependencyFlags.HardDependency)
-        {
-            this.DependencyGUID = DependencyGUID;
-            this.Flags = Flags;
-        }
+        public BepInDependency(string DependencyGUID, DependencyFlags Flags = DependencyFlags.HardDependency) { }
     }
 
     public class PluginInfo
     {
         public BepInPlugin Metadata { get; internal set; }
-        public BaseUnityPlugin Instance { get; internal set; }
-        public string Location { get; internal set; }
     }
 
     public abstract class BaseUnityPlugin : MonoBehaviour
     {
-        public PluginInfo Info { get; }
         protected ManualLogSource Logger { get; }
         /// <summary>BepInEx/config/GUID.cfg under the working folder.</summary>
         public ConfigFile Config { get; }
@@ -61,10 +50,6 @@ namespace BepInEx
         protected BaseUnityPlugin()
         {
             var meta = GetType().GetCustomAttribute<BepInPlugin>();
-            if (!Chainloader.PluginInfos.TryGetValue(meta.GUID, out var info))
-                info = new PluginInfo { Metadata = meta, Location = GetType().Assembly.Location };
-            info.Instance = this;
-            Info = info;
             Logger = new ManualLogSource(meta.Name);
             Config = new ConfigFile(Path.Combine("BepInEx", "config", meta.GUID + ".cfg"), true);
         }
@@ -80,10 +65,8 @@ namespace BepInEx.Logging
         public ManualLogSource(string sourceName) { SourceName = sourceName; }
 
         public void LogInfo(object data) => Write("Info", data);
-        public void LogMessage(object data) => Write("Message", data);
         public void LogWarning(object data) => Write("Warning", data);
         public void LogError(object data) => Write("Error", data);
-        public void LogDebug(object data) => Write("Debug", data);
 
         private void Write(string level, object data) => Console.WriteLine($"[{level,-7}:{SourceName,10}] {data}");
     }
@@ -126,7 +109,7 @@ namespace BepInEx.Bootstrap
                     if (type.IsAbstract || !type.IsSubclassOf(typeof(BaseUnityPlugin))) continue;
                     var meta = type.GetCustomAttribute<BepInPlugin>();
                     if (meta == null || PluginInfos.ContainsKey(meta.GUID)) continue;
-                    var info = new PluginInfo { Metadata = meta, Location = path };
+                    var info = new PluginInfo { Metadata = meta };
                     PluginInfos[meta.GUID] = info;
                     found.Add((type, info));
                 }
@@ -135,7 +118,7 @@ namespace BepInEx.Bootstrap
             {
                 log.LogInfo($"Loading [{info.Metadata.Name} {info.Metadata.Version}]");
                 var add = typeof(GameObject).GetMethod(nameof(GameObject.AddComponent), Type.EmptyTypes).MakeGenericMethod(type);
-                try { info.Instance = (BaseUnityPlugin)add.Invoke(new GameObject(info.Metadata.Name), null); }
+                try { add.Invoke(new GameObject(info.Metadata.Name), null); }
                 catch (Exception e) { log.LogError($"Error loading [{info.Metadata.Name}]: {e}"); }
             }
         }

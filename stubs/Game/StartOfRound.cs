@@ -145,7 +145,6 @@ public class StartOfRound : NetworkBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void OnShipLandedMiscEvents() => PositionSuitsOnRack();
 
-    /// <summary>The ship touches down on a moon.</summary>
     public void LandOnMoon()
     {
         shipHasLanded = true;

@@ -33,7 +33,6 @@ namespace HolidayShared
             choice = saved.Value == "on" ? true : saved.Value == "off" ? false : (bool?)null;
         }
 
-        /// <summary>This peer is a connected client, not the server.</summary>
         public bool IsClient
         {
             get

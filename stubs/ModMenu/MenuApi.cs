@@ -20,7 +20,6 @@ namespace ModMenu
         public string[] Options;
         /// <summary>A host-only setting; the caller's disabled() greys it on clients.</summary>
         public bool Host;
-        /// <summary>A testing entry.</summary>
         public bool Testing;
         public Func<string> OnClick, Disabled;
         public Func<bool> Get;

@@ -24,8 +24,6 @@ namespace Unity.Netcode
             store = new BufferStore { Data = new byte[size], Max = Math.Max(size, maxSize) };
         }
 
-        public int Length => store.Pos;
-
         public void WriteValueSafe(string value)
         {
             byte[] bytes = Encoding.UTF8.GetBytes(value);
@@ -64,11 +62,6 @@ namespace Unity.Netcode
         {
             store = new BufferStore { Data = data, Max = data.Length };
         }
-
-        public FastBufferReader(FastBufferWriter writer, Allocator allocator) : this(writer.ToArray()) { }
-
-        public int Length => store.Data.Length;
-        public int Position => store.Pos;
 
         public void ReadValueSafe(out string value)
         {

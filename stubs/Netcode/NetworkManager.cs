@@ -12,7 +12,7 @@ using UnityEngine;
 
 namespace Unity.Netcode
 {
-    public enum NetworkDelivery { Unreliable, UnreliableSequenced, Reliable, ReliableSequenced, ReliableFragmentedSequenced }
+    public enum NetworkDelivery { Reliable, ReliableSequenced }
 
     public class NetworkManager : MonoBehaviour
     {
@@ -27,8 +27,6 @@ namespace Unity.Netcode
         public ushort Port = 7777;
 
         public bool IsServer { get; private set; }
-        public bool IsClient { get; private set; }
-        public bool IsHost => IsServer && IsClient;
         public bool IsListening { get; private set; }
         public bool IsConnectedClient { get; private set; }
         public ulong LocalClientId { get; private set; }
@@ -77,7 +75,7 @@ namespace Unity.Netcode
                 listener = null;
                 return false;
             }
-            IsServer = IsClient = IsListening = IsConnectedClient = true;
+            IsServer = IsListening = IsConnectedClient = true;
             LocalClientId = ServerClientId;
             nextId = 1;
             clientIds.Add(ServerClientId);
@@ -90,7 +88,7 @@ namespace Unity.Netcode
         public bool StartClient()
         {
             Singleton = this;
-            IsClient = IsListening = true;
+            IsListening = true;
             CustomMessagingManager = new CustomMessagingManager(this);
             tries = 0;
             nextTry = DateTime.UtcNow;
@@ -106,7 +104,7 @@ namespace Unity.Netcode
             foreach (var p in peers) p.Socket.Close();
             peers.Clear();
             clientIds.Clear();
-            IsServer = IsClient = IsListening = IsConnectedClient = false;
+            IsServer = IsListening = IsConnectedClient = false;
             CustomMessagingManager = null;
         }
 
@@ -257,15 +255,12 @@ namespace Unity.Netcode
 
         public void RegisterNamedMessageHandler(string name, HandleNamedMessageDelegate callback) { handlers[name] = callback; }
 
-        public void UnregisterNamedMessageHandler(string name) { handlers.Remove(name); }
-
         /// <summary>The host sends to a client by id; a client can only send to the server.</summary>
         public void SendNamedMessage(string messageName, ulong clientId, FastBufferWriter messageStream, NetworkDelivery networkDelivery = NetworkDelivery.ReliableSequenced)
         {
             manager.Send(messageName, clientId, messageStream.ToArray());
         }
 
-        // A name nobody registered is dropped.
         internal void Deliver(string name, ulong sender, byte[] payload)
         {
             if (handlers.TryGetValue(name, out var handler)) handler(sender, new FastBufferReader(payload));

@@ -35,8 +35,6 @@ namespace Unity.Netcode
     public class NetworkBehaviour : MonoBehaviour
     {
         public bool IsServer => NetworkManager.Singleton != null && NetworkManager.Singleton.IsServer;
-        public bool IsClient => NetworkManager.Singleton != null && NetworkManager.Singleton.IsClient;
-        public bool IsHost => NetworkManager.Singleton != null && NetworkManager.Singleton.IsHost;
         public NetworkObject NetworkObject => GetComponentInParent<NetworkObject>();
         public ulong NetworkObjectId
         {

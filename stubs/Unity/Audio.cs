@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum AudioRolloffMode { Logarithmic, Linear, Custom }
+    public enum AudioRolloffMode { Linear }
 
     public sealed class AudioClip : Object
     {
@@ -27,13 +27,6 @@ namespace UnityEngine
             int start = offsetSamples * channels, n = Math.Min(values.Length, data.Length - start);
             if (n < 0) return false;
             Array.Copy(values, 0, data, start, n);
-            return true;
-        }
-        public bool GetData(float[] values, int offsetSamples)
-        {
-            int start = offsetSamples * channels, n = Math.Min(values.Length, data.Length - start);
-            if (n < 0) return false;
-            Array.Copy(data, start, values, 0, n);
             return true;
         }
 

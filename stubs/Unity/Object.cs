@@ -18,7 +18,6 @@ namespace UnityEngine
         internal virtual void SetName(string value) => objName = value;
 
         private static bool Alive(Object o) => !ReferenceEquals(o, null) && !o.destroyed;
-        public static implicit operator bool(Object o) => Alive(o);
         public static bool operator ==(Object a, Object b)
         {
             if (ReferenceEquals(a, null)) return !Alive(b);

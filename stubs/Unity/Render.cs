@@ -7,8 +7,8 @@ using UnityEngine.Rendering;
 namespace UnityEngine
 {
     public enum PrimitiveType { Cylinder = 2, Cube = 3 }
-    public enum LightType { Spot, Directional, Point, Area }
-    public enum LightShadows { None, Hard, Soft }
+    public enum LightType { Point }
+    public enum LightShadows { None }
 
     public sealed class Mesh : Object
     {
@@ -24,10 +24,9 @@ namespace UnityEngine
 
         /// Setting the vertices recomputes the bounds, as Unity does
         public Vector3[] vertices { get => (Vector3[])verts.Clone(); set { verts = (Vector3[])value.Clone(); RecalculateBounds(); } }
-        public Vector3[] normals { get => (Vector3[])norms.Clone(); set => norms = (Vector3[])value.Clone(); }
-        public Vector4[] tangents => (Vector4[])tans.Clone();
-        public Vector2[] uv { get => uvs.TryGetValue(0, out var u) ? (Vector2[])u.Clone() : new Vector2[0]; set => uvs[0] = (Vector2[])value.Clone(); }
-        public int[] triangles { get => subMeshes.SelectMany(s => s).ToArray(); set { subMeshes.Clear(); subMeshes.Add((int[])value.Clone()); } }
+        public Vector3[] normals => (Vector3[])norms.Clone();
+        public Vector2[] uv => uvs.TryGetValue(0, out var u) ? (Vector2[])u.Clone() : new Vector2[0];
+        public int[] triangles => subMeshes.SelectMany(s => s).ToArray();
 
         public void SetVertices(List<Vector3> v) => vertices = v.ToArray();
         public void SetNormals(List<Vector3> n) => norms = n.ToArray();
@@ -37,8 +36,6 @@ namespace UnityEngine
             while (subMeshes.Count <= submesh) subMeshes.Add(new int[0]);
             subMeshes[submesh] = t.ToArray();
         }
-        public void AddBlendShapeFrame(string shapeName, float frameWeight, Vector3[] deltaVertices, Vector3[] deltaNormals, Vector3[] deltaTangents)
-            => shapes.Add(shapeName);
 
         public void RecalculateBounds()
         {
@@ -107,7 +104,6 @@ namespace UnityEngine
         public void SetColor(string name, Color value) => values[name] = value;
         public void SetVector(string name, Vector4 value) => values[name] = value;
         public Color GetColor(string name) => values.TryGetValue(name, out var v) && v is Color c ? c : default;
-        public Vector4 GetVector(string name) => values.TryGetValue(name, out var v) && v is Vector4 c ? c : default;
     }
 
     public class Renderer : Component
@@ -124,7 +120,6 @@ namespace UnityEngine
             if (properties != null) foreach (var kv in properties.values) copy.values[kv.Key] = kv.Value;
             blocks[materialIndex] = copy;
         }
-        public void GetPropertyBlock(MaterialPropertyBlock dest) => GetPropertyBlock(dest, -1);
         public void GetPropertyBlock(MaterialPropertyBlock dest, int materialIndex)
         {
             dest.Clear();
@@ -167,7 +162,6 @@ namespace UnityEngine
             while (weights.Count <= index) weights.Add(0f);
             weights[index] = value;
         }
-        public float GetBlendShapeWeight(int index) => index < weights.Count ? weights[index] : 0f;
     }
 
     public class Light : Behaviour
@@ -262,32 +256,28 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
-    public enum IndexFormat { UInt16, UInt32 }
+    public enum IndexFormat { UInt32 }
 }
 
 namespace UnityEngine.Rendering.HighDefinition
 {
-    public enum LightUnit { Lumen, Candela, Lux, Nits, Ev100 }
+    public enum LightUnit { Lumen }
 
-    /// HDRP's extra light settings: keeps what it is set to
+    /// HDRP's extra light settings: keeps the intensity and its unit, drops the rest
     public class HDAdditionalLightData : MonoBehaviour
     {
         public float intensity { get; set; } = 1f;
         public LightUnit lightUnit { get; set; } = LightUnit.Lumen;
-        public float range { get; private set; } = 10f;
-        public Color color { get; private set; } = Color.white;
-        public float colorTemperature { get; private set; } = -1f;
-        public bool shadowsEnabled { get; private set; } = true;
         public bool affectsVolumetric { get; set; } = true;
 
         public void SetIntensity(float value, LightUnit unit) { intensity = value; lightUnit = unit; }
-        public void SetRange(float value) => range = value;
-        public void SetColor(Color value, float colorTemperature = -1f) { color = value; this.colorTemperature = colorTemperature; }
-        public void EnableShadows(bool enabled) => shadowsEnabled = enabled;
+        public void SetRange(float value) { }
+        public void SetColor(Color value, float colorTemperature = -1f) { }
+        public void EnableShadows(bool enabled) { }
     }
 }
 
 namespace Unity.Collections
 {
-    public enum Allocator { Invalid, None, Temp, TempJob, Persistent }
+    public enum Allocator { Temp }
 }

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum Space { World, Self }
+    public enum Space { Self }
 
     public class Transform : Component, IEnumerable
     {
@@ -16,7 +16,7 @@ namespace UnityEngine
 
         internal Transform() { }
 
-        public Transform parent { get => parentT; set => SetParent(value, true); }
+        public Transform parent => parentT;
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
 
@@ -52,8 +52,7 @@ namespace UnityEngine
         }
         /// The product of the scales up the tree (rotation skew ignored, as Unity's is approximate)
         public Vector3 lossyScale => parentT == null ? localScale : Vector3.Scale(parentT.lossyScale, localScale);
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-        public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
+        public Vector3 eulerAngles => rotation.eulerAngles;
         public Vector3 up => rotation * Vector3.up;
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 right => rotation * Vector3.right;
@@ -76,12 +75,7 @@ namespace UnityEngine
         private Vector3 Unscale(Vector3 v) => new Vector3(Div(v.x, localScale.x), Div(v.y, localScale.y), Div(v.z, localScale.z));
         private static float Div(float a, float b) => b == 0f ? 0f : a / b;
 
-        public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
-        {
-            var r = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self) localRotation = localRotation * r;
-            else rotation = r * rotation;
-        }
+        public void Rotate(Vector3 eulers, Space relativeTo = Space.Self) => localRotation = localRotation * Quaternion.Euler(eulers);
 
         /// A child by name, or a slash path of direct-child names; inactive children count
         public Transform Find(string path)
