@@ -120,12 +120,11 @@ namespace NewShip
                 var delta = U(kv.Value);
                 Plan(plan, ship, ship.Find(kv.Key), p => p + delta, Quaternion.identity, 1f);
             }
-            float k = Mothership.Grow(Mothership.Pivot + new Vec3(1, 0, 0)).X - Mothership.Pivot.X;
             Vector3 Grown(Vector3 p) => U(Mothership.Grow(V(p)));
             for (int i = 0; i < ship.childCount; i++)
             {
                 var t = ship.GetChild(i);
-                if (StockTop.Contains(t.name) && !Kit(t.name)) Plan(plan, ship, t, Grown, Quaternion.identity, k);
+                if (StockTop.Contains(t.name) && !Kit(t.name)) Plan(plan, ship, t, Grown, Quaternion.identity, Mothership.K);
             }
             var nodes = new[] { sor.middleOfShipNode, sor.shipDoorNode, sor.magnetPoint }
                 .Concat(sor.playerSpawnPositions ?? Array.Empty<Transform>()).Concat(sor.insideShipPositions ?? Array.Empty<Transform>());
@@ -173,11 +172,11 @@ namespace NewShip
             t.GetComponentsInChildren<T>(true).Where(c => c.transform == t);
 
         /// <summary>
-        /// Each socket's object onto the socket, as Audit moves its pieces: a Floor object shifted by
-        /// the socket less its stock footprint centre; a Mount or Node turned about its anchor from
-        /// its stock yaw to the socket's and scaled by the socket's scale; a camera about its
-        /// captured pose. Companions move with it, riders too after their push. "StartOfRound.x"
-        /// nodes go to the socket; "(unchanged)" stays.
+        /// Each socket's object onto the socket, as Audit moves its pieces (Layout.Pose): a Floor
+        /// object shifted by the socket less its stock footprint centre; a Mount or Node turned
+        /// about its anchor from its stock yaw to the socket's and scaled by the socket's scale; a
+        /// camera about its captured pose. Companions move with it, riders too after their push.
+        /// "StartOfRound.x" nodes go to the socket; "(unchanged)" stays.
         /// </summary>
         private static void Sockets(HullSpec spec, StartOfRound sor, Transform ship, Dictionary<Transform, Target> plan)
         {
@@ -189,19 +188,11 @@ namespace NewShip
                 if (d.StartsWith(SorHead)) { Plan(plan, ship, Resolve(sor, ship, d), _ => at, Quaternion.identity, 1f); continue; }
                 var a = Anchors.For(d);
                 var t = ship.Find(d);
-                Vec3? pivot; float yaw = a.VanillaYaw;
-                if (a.Kind == AnchorKind.Camera)
-                {
-                    if (!VanillaBoxes.Cameras.TryGetValue(d, out var c)) continue;
-                    pivot = c.Pos; yaw = c.YawDeg;
-                }
-                else pivot = Layout.Anchor(d);
+                var pivot = Layout.Pose(s, out float turnDeg, out float scale);
                 // A plain node never captured turns about its own pivot.
                 if (pivot == null && a.Kind == AnchorKind.Node && t != null) pivot = V(ship.InverseTransformPoint(t.position));
                 if (pivot == null) { Plugin.V($"socket {s.Name}: no stock pose for {d}"); continue; }
-                bool floor = a.Kind == AnchorKind.Floor;
-                var turn = Quaternion.Euler(0f, floor ? 0f : Anchors.Turn(yaw, s.Yaw), 0f);
-                float scale = floor ? 1f : s.Scale;
+                var turn = Quaternion.Euler(0f, turnDeg, 0f);
                 var from = U(pivot.Value);
                 Vector3 Map(Vector3 p) => at + turn * ((p - from) * scale);
                 Plan(plan, ship, t, Map, turn, scale);

@@ -11,13 +11,14 @@ public static class HornLayout
     // The pivot lies 0.1501 out from the face; its back then sits 0.11 into the panel (Audit).
     static readonly Vec3 Standoff = new Vec3(0.1501f, 0, 0);
 
-    static Box3 Shell => VanillaBoxes.Inventory.First(p => p.Path == "ShipInside").Box;
+    /// <summary>The centre of a box's front (+x) face.</summary>
+    static Vec3 Face(Box3 b) => new Vec3(b.Max.X, b.Center.Y, b.Center.Z);
 
     /// <summary>
     /// The stock mount face: the centre of the front (+x) face of the stock shell, ShipInside,
     /// the piece that plays the part of the other hulls' front walls (see Host).
     /// </summary>
-    public static Vec3 VanillaFace => new Vec3(Shell.Max.X, Shell.Center.Y, Shell.Center.Z);
+    public static Vec3 VanillaFace => Face(VanillaBoxes.Inventory.First(p => p.Path == "ShipInside").Box);
 
     /// <summary>
     /// The stock cord hangs from the room's top (Vanilla.InnerRoom) 0.1 inside the front wall,
@@ -37,8 +38,7 @@ public static class HornLayout
     {
         if (id == HullId.Vanilla) return VanillaFace + Standoff;
         if (id == HullId.Mothership) return Mothership.Grow(VanillaFace) + Standoff;
-        var host = Catalog.Get(id).Interior.Single(s => s.Name == Host(id)).Box;
-        return new Vec3(host.Max.X, host.Center.Y, host.Center.Z) + Standoff;
+        return Face(Catalog.Get(id).Interior.Single(s => s.Name == Host(id)).Box) + Standoff;
     }
 
     /// <summary>

@@ -101,6 +101,23 @@ public static class Layout
     }
 
     /// <summary>
+    /// How a socket carries its object, as Audit.Follow moves it: the stock point that lands on
+    /// the socket (Anchor, or a camera's captured pose; null when not captured), the turn about it
+    /// from the stock yaw to the socket's, and the scale. A Floor object only shifts (no turn, scale 1).
+    /// </summary>
+    public static Vec3? Pose(Socket s, out float turn, out float scale)
+    {
+        var anchor = Anchors.For(s.Drives);
+        Vec3? pivot = null; float yaw = anchor.VanillaYaw;
+        if (anchor.Kind != AnchorKind.Camera) pivot = Anchor(s.Drives);
+        else if (VanillaBoxes.Cameras.TryGetValue(s.Drives, out var c)) { pivot = c.Pos; yaw = c.YawDeg; }
+        bool floor = anchor.Kind == AnchorKind.Floor;
+        turn = floor ? 0 : Anchors.Turn(yaw, s.Yaw);
+        scale = floor ? 1 : s.Scale;
+        return pivot;
+    }
+
+    /// <summary>
     /// Anchors.Move on each corner, the offset from the pivot scaled first, boxed again
     /// axis-aligned.
     /// </summary>
@@ -116,27 +133,18 @@ public static class Layout
     }
 
     /// <summary>
-    /// The socket's object with its companions and riders, moved onto the socket as Audit.Follow
-    /// moves them (Floor: no turn, scale 1; Mount and Node: turn and scale about Anchor; Camera:
-    /// about its captured pose). Only parts met in play (not Ghost, not Swing), as Festive's
-    /// stock room keeps them; Body is set for meshes and colliders, not triggers.
+    /// The socket's object with its companions and riders, moved onto the socket (Pose). Only
+    /// parts met in play (not Ghost, not Swing), as Festive's stock room keeps them; Body is set
+    /// for meshes and colliders, not triggers.
     /// </summary>
     public static IEnumerable<Piece> Place(Socket s)
     {
         var list = new List<Piece>();
         var d = s.Drives;
         if (d == null || d.StartsWith("StartOfRound.") || d.Contains("(unchanged)")) return list;
-        var anchor = Anchors.For(d);
-        Vec3? pivot; float turn = 0, scale = 1;
-        if (anchor.Kind == AnchorKind.Floor) pivot = VanillaPivot(d);
-        else if (anchor.Kind == AnchorKind.Camera)
-        {
-            if (!VanillaBoxes.Cameras.TryGetValue(d, out var c)) return list;
-            pivot = c.Pos; turn = Anchors.Turn(c.YawDeg, s.Yaw); scale = s.Scale;
-        }
-        else { pivot = Anchor(d); turn = Anchors.Turn(anchor.VanillaYaw, s.Yaw); scale = s.Scale; }
+        var pivot = Pose(s, out float turn, out float scale);
         if (pivot == null) return list;
-        var members = new[] { d }.Concat(anchor.Companions).Concat(Anchors.RidersOf(d));
+        var members = new[] { d }.Concat(Anchors.For(d).Companions).Concat(Anchors.RidersOf(d));
         foreach (var m in members)
         {
             if (!VanillaBoxes.All.TryGetValue(m, out var o)) continue;
@@ -164,7 +172,6 @@ public static class Layout
     {
         var dir = hull.SuitRackDir;
         float yaw = Anchors.YawOf(dir);
-        if (float.IsNaN(yaw)) { yaw = 0; dir = new Vec3(1, 0, 0); }
         var shape = Box3.FromMinMax(new Vec3(-.3f, -1.9f, -.1f), new Vec3(.3f, .2f, .6f));
         var suits = new List<Box3>();
         for (int i = 0; i < count; i++)

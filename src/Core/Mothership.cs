@@ -10,7 +10,8 @@ namespace NewShip.Core;
 /// </summary>
 public static class Mothership
 {
-    const float K = 1.5f;
+    /// <summary>How many times the stock ship grows.</summary>
+    public const float K = 1.5f;
     /// <summary>Within this of a wall an object counts as standing against it.</summary>
     const float Reach = 1f;
     /// <summary>A box whose bottom lies below this stands on the floor.</summary>
@@ -74,12 +75,12 @@ public static class Mothership
     public static Dictionary<string, Vec3> MoveDeltas(Func<string, Box3?> boundsOf)
     {
         var deltas = new Dictionary<string, Vec3>();
-        foreach (var path in VanillaBoxes.All.Keys)
+        foreach (var group in VanillaBoxes.All.Keys.GroupBy(Head))
         {
-            var head = Head(path);
-            var boxes = VanillaBoxes.All.Keys.Where(m => Head(m) == head).Select(boundsOf)
-                .Where(b => b.HasValue).Select(b => b.Value).ToList();
-            if (boxes.Count > 0) deltas[path] = Shift(Union(boxes));
+            var boxes = group.Select(boundsOf).Where(b => b.HasValue).Select(b => b.Value).ToList();
+            if (boxes.Count == 0) continue;
+            var delta = Shift(Union(boxes));
+            foreach (var path in group) deltas[path] = delta;
         }
         return deltas;
     }
