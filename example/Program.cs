@@ -194,7 +194,7 @@ internal static class Program
         if (!go.activeSelf) line.Append(" [off]");
         line.Append(" @").Append(t.position);
         if (t.lossyScale != Vector3.one) line.Append(" scale ").Append(t.lossyScale);
-        foreach (var c in go.GetComponentsInChildren<Component>(true).Where(c => c.gameObject == go))
+        foreach (var c in go.GetComponents<Component>())
             switch (c)
             {
                 case Renderer r when r.enabled:

@@ -9,37 +9,13 @@ using System.Linq;
 
 namespace BepInEx.Configuration
 {
-    public class ConfigDefinition
-    {
-        public string Section { get; }
-        public string Key { get; }
-
-        public ConfigDefinition(string section, string key) { Section = section; Key = key; }
-    }
-
-    public class ConfigDescription
-    {
-        public string Description { get; }
-
-        public ConfigDescription(string description) { Description = description; }
-    }
-
+    /// <summary>What the file writes of an entry, whatever its type.</summary>
     public abstract class ConfigEntryBase
     {
-        public ConfigFile ConfigFile { get; internal set; }
-        public ConfigDefinition Definition { get; internal set; }
-        public ConfigDescription Description { get; internal set; }
-        public abstract Type SettingType { get; }
-        public abstract object BoxedValue { get; }
-        public object DefaultValue { get; internal set; }
-
-        public string GetSerializedValue() => Convert.ToString(BoxedValue, CultureInfo.InvariantCulture);
-
-        internal object Parse(string text)
-        {
-            var t = SettingType;
-            return t.IsEnum ? Enum.Parse(t, text, true) : Convert.ChangeType(text, t, CultureInfo.InvariantCulture);
-        }
+        internal ConfigFile Owner;
+        internal string Section, Key, Description;
+        internal object DefaultValue;
+        internal abstract object BoxedValue { get; }
     }
 
     public sealed class ConfigEntry<T> : ConfigEntryBase
@@ -47,8 +23,6 @@ namespace BepInEx.Configuration
         private T value;
 
         public event EventHandler SettingChanged;
-
-        public override Type SettingType => typeof(T);
 
         public T Value
         {
@@ -58,30 +32,29 @@ namespace BepInEx.Configuration
                 if (Equals(this.value, value)) return;
                 this.value = value;
                 SettingChanged?.Invoke(this, EventArgs.Empty);
-                ConfigFile.Save();
+                Owner.Save();
             }
         }
 
-        public override object BoxedValue => Value;
+        internal override object BoxedValue => value;
 
         internal void Load(T v) { value = v; }
     }
 
     public class ConfigFile
     {
-        public string ConfigFilePath { get; }
-
+        private readonly string path;
         private readonly List<ConfigEntryBase> entries = new List<ConfigEntryBase>();
         /// <summary>The values found in the file, by (section, key).</summary>
         private readonly Dictionary<(string, string), string> stored = new Dictionary<(string, string), string>();
 
         public ConfigFile(string configPath, bool saveOnInit)
         {
-            ConfigFilePath = Path.GetFullPath(configPath);
-            if (File.Exists(ConfigFilePath))
+            path = Path.GetFullPath(configPath);
+            if (File.Exists(path))
             {
                 string section = "";
-                foreach (string raw in File.ReadAllLines(ConfigFilePath))
+                foreach (string raw in File.ReadAllLines(path))
                 {
                     string line = raw.Trim();
                     if (line.StartsWith("[") && line.EndsWith("]")) section = line.Substring(1, line.Length - 2).Trim();
@@ -98,19 +71,14 @@ namespace BepInEx.Configuration
         /// <summary>Reads the value back from the file if it holds one, else the default; then saves.</summary>
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description = null)
         {
-            var old = entries.FirstOrDefault(e => e.Definition.Section == section && e.Definition.Key == key);
+            var old = entries.FirstOrDefault(e => e.Section == section && e.Key == key);
             if (old != null) return (ConfigEntry<T>)old;
-            var entry = new ConfigEntry<T>
-            {
-                ConfigFile = this,
-                Definition = new ConfigDefinition(section, key),
-                Description = new ConfigDescription(description),
-                DefaultValue = defaultValue,
-            };
+            var entry = new ConfigEntry<T> { Owner = this, Section = section, Key = key, Description = description, DefaultValue = defaultValue };
             entry.Load(defaultValue);
             if (stored.TryGetValue((section, key), out string text))
             {
-                try { entry.Load((T)entry.Parse(text)); }
+                var t = typeof(T);
+                try { entry.Load((T)(t.IsEnum ? Enum.Parse(t, text, true) : Convert.ChangeType(text, t, CultureInfo.InvariantCulture))); }
                 catch (Exception e) when (e is FormatException || e is ArgumentException || e is OverflowException || e is InvalidCastException) { }
             }
             entries.Add(entry);
@@ -118,19 +86,20 @@ namespace BepInEx.Configuration
             return entry;
         }
 
-        public void Save()
+        internal void Save()
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(ConfigFilePath));
-            using var w = new StreamWriter(ConfigFilePath);
-            foreach (var group in entries.GroupBy(e => e.Definition.Section))
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            string Text(object v) => Convert.ToString(v, CultureInfo.InvariantCulture);
+            using var w = new StreamWriter(path);
+            foreach (var group in entries.GroupBy(e => e.Section))
             {
                 w.WriteLine($"[{group.Key}]");
                 w.WriteLine();
                 foreach (var e in group)
                 {
-                    if (!string.IsNullOrEmpty(e.Description.Description)) w.WriteLine("## " + e.Description.Description.Replace("\n", "\n## "));
-                    w.WriteLine($"# Default value: {Convert.ToString(e.DefaultValue, CultureInfo.InvariantCulture)}");
-                    w.WriteLine($"{e.Definition.Key} = {e.GetSerializedValue()}");
+                    if (!string.IsNullOrEmpty(e.Description)) w.WriteLine("## " + e.Description.Replace("\n", "\n## "));
+                    w.WriteLine($"# Default value: {Text(e.DefaultValue)}");
+                    w.WriteLine($"{e.Key} = {Text(e.BoxedValue)}");
                     w.WriteLine();
                 }
             }

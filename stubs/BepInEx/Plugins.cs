@@ -60,15 +60,15 @@ namespace BepInEx.Logging
 {
     public class ManualLogSource
     {
-        public string SourceName { get; }
+        private readonly string sourceName;
 
-        public ManualLogSource(string sourceName) { SourceName = sourceName; }
+        public ManualLogSource(string sourceName) { this.sourceName = sourceName; }
 
         public void LogInfo(object data) => Write("Info", data);
         public void LogWarning(object data) => Write("Warning", data);
         public void LogError(object data) => Write("Error", data);
 
-        private void Write(string level, object data) => Console.WriteLine($"[{level,-7}:{SourceName,10}] {data}");
+        private void Write(string level, object data) => Console.WriteLine($"[{level,-7}:{sourceName,10}] {data}");
     }
 }
 
@@ -117,8 +117,7 @@ namespace BepInEx.Bootstrap
             foreach (var (type, info) in found)
             {
                 log.LogInfo($"Loading [{info.Metadata.Name} {info.Metadata.Version}]");
-                var add = typeof(GameObject).GetMethod(nameof(GameObject.AddComponent), Type.EmptyTypes).MakeGenericMethod(type);
-                try { add.Invoke(new GameObject(info.Metadata.Name), null); }
+                try { new GameObject(info.Metadata.Name).AddComponent(type); }
                 catch (Exception e) { log.LogError($"Error loading [{info.Metadata.Name}]: {e}"); }
             }
         }

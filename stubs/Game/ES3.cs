@@ -23,7 +23,7 @@ public static class ES3
     }
 
     public static T Load<T>(string key, string filePath, T defaultValue)
-        => KeyExists(key, filePath) ? Load<T>(key, filePath) : defaultValue;
+        => Read(filePath).TryGetValue(key, out string[] entry) ? (T)Parse(typeof(T), entry[1]) : defaultValue;
 
     public static void Save<T>(string key, T value, string filePath)
     {

@@ -19,7 +19,6 @@ public class GrabbableObject : NetworkBehaviour
     /// <summary>Drops it onto the nearest non-trigger collider below it that is not its own.</summary>
     public void FallToGround()
     {
-        fallTime = 0f;
         int mask = StartOfRound.Instance != null ? StartOfRound.Instance.collidersAndRoomMaskAndDefault : ~0;
         RaycastHit ground = default;
         foreach (RaycastHit h in Physics.RaycastAll(transform.position, Vector3.down, Mathf.Infinity, mask, QueryTriggerInteraction.Ignore))

@@ -110,6 +110,7 @@ public class StartOfRound : NetworkBehaviour
         if (suit != null && auto != null)
         {
             int hanging = Object.FindObjectsOfType<UnlockableSuit>().Length - 1;
+            // The rack's spot is written out here and in PositionSuitsOnRack, one literal each: the plug-in retargets both.
             auto.positionOffset = new Vector3(-2.45f, 2.75f, -8.41f) + rightmostSuitPosition.forward * 0.18f * hanging;
         }
         if (auto != null)

@@ -11,7 +11,6 @@ namespace HolidayShared
     {
         public string Name { get; }
         private readonly int month;
-        private readonly Func<DateTime> clock;
         private readonly ConfigEntry<string> saved;
         private bool? choice;
         private bool? hostOn;
@@ -20,15 +19,13 @@ namespace HolidayShared
         public event Action Changed;
 
         /// <summary>
-        /// On by the date in the given month unless the player chose; with a config the choice is
-        /// kept there ("auto", "on" or "off").
+        /// On by the date in the given month unless the player chose; the choice is kept in the
+        /// config ("auto", "on" or "off").
         /// </summary>
-        public Holiday(string name, int month, ConfigFile config = null, Func<DateTime> clock = null)
+        public Holiday(string name, int month, ConfigFile config)
         {
             Name = name;
             this.month = month;
-            this.clock = clock ?? (() => DateTime.Now);
-            if (config == null) return;
             saved = config.Bind("Holidays", name, "auto", $"{name}: on, off, or auto (on in month {month})");
             choice = saved.Value == "on" ? true : saved.Value == "off" ? false : (bool?)null;
         }
@@ -43,7 +40,7 @@ namespace HolidayShared
         }
 
         /// <summary>On a client, the host's value once read; otherwise the player's choice, else the date.</summary>
-        public bool On => IsClient && hostOn.HasValue ? hostOn.Value : choice ?? clock().Month == month;
+        public bool On => IsClient && hostOn.HasValue ? hostOn.Value : choice ?? DateTime.Now.Month == month;
 
         /// <summary>The player's choice; null follows the date.</summary>
         public bool? Choice
@@ -52,15 +49,11 @@ namespace HolidayShared
             set => Changing(() =>
             {
                 choice = value;
-                if (saved != null) saved.Value = value == null ? "auto" : value.Value ? "on" : "off";
+                saved.Value = value == null ? "auto" : value.Value ? "on" : "off";
             });
         }
 
-        public void WriteField(FastBufferWriter writer)
-        {
-            bool on = On;
-            writer.WriteValueSafe(on);
-        }
+        public void WriteField(FastBufferWriter writer) => writer.WriteValueSafe(On);
 
         public void ReadField(FastBufferReader reader)
         {
@@ -81,7 +74,6 @@ namespace HolidayShared
         /// <summary>The holiday's own on/off toggle; clients see it greyed out.</summary>
         public static void Register(string tab, Holiday holiday)
         {
-            if (holiday == null) return;
             MenuApi.Toggle(tab, holiday.Name, () => holiday.On, on =>
             {
                 holiday.Choice = on;

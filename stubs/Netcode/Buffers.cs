@@ -60,7 +60,7 @@ namespace Unity.Netcode
 
         internal FastBufferReader(byte[] data)
         {
-            store = new BufferStore { Data = data, Max = data.Length };
+            store = new BufferStore { Data = data };
         }
 
         public void ReadValueSafe(out string value)

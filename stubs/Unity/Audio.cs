@@ -87,8 +87,7 @@ namespace UnityEngine
         private static void Write(AudioClip c, int fromFrame, float volume)
         {
             Directory.CreateDirectory("played");
-            var safe = new string(c.name.Select(ch => Path.GetInvalidFileNameChars().Contains(ch) ? '_' : ch).ToArray());
-            var file = $"{++played:D3}_{safe}.wav";
+            var file = $"{++played:D3}_{string.Join("_", c.name.Split(Path.GetInvalidFileNameChars()))}.wav";
             c.WriteWav(Path.Combine("played", file), fromFrame, volume);
             Console.WriteLine($"[audio] {c.name} -> played/{file}");
         }

@@ -79,12 +79,9 @@ namespace UnityEngine
     {
         public static float deltaTime { get; private set; } = 1f / 60f;
         public static float time { get; private set; }
-        public static float realtimeSinceStartup { get; private set; }
-        internal static void Advance()
-        {
-            time += deltaTime;
-            realtimeSinceStartup += deltaTime;
-        }
+        /// The same clock as time: a run's real time is its frames
+        public static float realtimeSinceStartup => time;
+        internal static void Advance() => time += deltaTime;
     }
 
     public static class Debug

@@ -238,6 +238,8 @@ namespace UnityEngine
             return default;
         }
 
+        public T[] GetComponents<T>() => Components.OfType<T>().ToArray();
+
         /// Depth first; this object is always searched, its children only when active unless asked
         public T GetComponentInChildren<T>(bool includeInactive = false)
         {

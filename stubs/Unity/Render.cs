@@ -16,11 +16,11 @@ namespace UnityEngine
         private Vector4[] tans = new Vector4[0];
         private readonly Dictionary<int, Vector2[]> uvs = new Dictionary<int, Vector2[]>();
         private readonly List<int[]> subMeshes = new List<int[]>();
-        private readonly List<string> shapes = new List<string>();
 
         public IndexFormat indexFormat { get; set; }
         public Bounds bounds { get; set; }
-        public int blendShapeCount => shapes.Count;
+        /// Nothing here gives a mesh blend shapes
+        public int blendShapeCount => 0;
 
         /// Setting the vertices recomputes the bounds, as Unity does
         public Vector3[] vertices { get => (Vector3[])verts.Clone(); set { verts = (Vector3[])value.Clone(); RecalculateBounds(); } }
@@ -207,7 +207,6 @@ namespace UnityEngine
                 m.SetNormals(N);
                 m.SetUVs(0, U);
                 m.SetTriangles(T, 0);
-                m.RecalculateTangents();
                 return m;
             }
         }
