@@ -47,7 +47,14 @@ namespace NewShip.Tests
             Assert.Contains("NewShip_Hull\tInt32\t5", again);
             Assert.Contains($"0,{id},2,0,-7,0,0,0", again);
             Assert.Contains("NewShip_DefaultStored\tBoolean\tTrue", again);
-            q.Finish();
+            q.Finish("move Cupboard -2 0 -4.5", "save");
+            // The same hull again: the game's load puts the pieces back, the ship's own Cupboard as well as spawned ones.
+            using var r = new Peer($"--port {Peer.FreePort()}", p.Work);
+            ship = Tree(r.Send("dump"));
+            Assert.Contains("Mothership: save last flew Mothership; 0 pieces put in storage, 0 moved pieces reset", r.Output);
+            Assert.True(Pos(ship["HangarShip/StorageCloset"]).Near(new Vec3(-2, 0, -4.5f), 0.01f), ship["HangarShip/StorageCloset"]);
+            Assert.True(Pos(ship["Table(Clone)"]).Near(new Vec3(0, 0, -5), 0.01f), ship["Table(Clone)"]);
+            r.Finish();
         }
 
         [Fact]

@@ -71,6 +71,14 @@ public class StartOfRound : NetworkBehaviour
             u.placedPosition = ES3.Load(k + ".position", file, Vector3.zero);
             u.placedRotation = ES3.Load(k + ".rotation", file, Vector3.zero);
         }
+        // The ship's own pieces are in the scene from the start (no prefab): stored or placed here, the spawned ones as
+        // SpawnUnlockable makes them.
+        foreach (PlaceableShipObject placeable in Object.FindObjectsOfType<PlaceableShipObject>())
+        {
+            if (placeable.unlockableID < 0) { continue; }
+            UnlockableItem u = unlockablesList.unlockables[placeable.unlockableID];
+            if (u.prefabObject == null) { PutAsSaved(u, placeable.parentObject, placeable); }
+        }
         gameStats.daysSpent = ES3.Load("DaysSpent", file, gameStats.daysSpent);
         if (TimeOfDay.Instance != null)
         {
@@ -113,18 +121,23 @@ public class StartOfRound : NetworkBehaviour
             // The rack's spot is written out here and in PositionSuitsOnRack, one literal each: the plug-in retargets both.
             auto.positionOffset = new Vector3(-2.45f, 2.75f, -8.41f) + rightmostSuitPosition.forward * 0.18f * hanging;
         }
+        PutAsSaved(u, auto, obj.GetComponentInChildren<PlaceableShipObject>());
+        NetworkObject net = obj.GetComponent<NetworkObject>();
+        if (net != null && IsServer && !net.IsSpawned) { net.Spawn(); }
+    }
+
+    /// <summary>Puts the piece in storage, or where a player placed it.</summary>
+    private static void PutAsSaved(UnlockableItem u, AutoParentToShip auto, PlaceableShipObject placeable)
+    {
         if (auto != null)
         {
             auto.disableObject = u.inStorage;
             auto.MoveToOffset();
         }
-        PlaceableShipObject placeable = obj.GetComponentInChildren<PlaceableShipObject>();
         if (placeable != null && u.hasBeenMoved && u.placedPosition != Vector3.zero)
         {
             placeable.MoveTo(u.placedPosition, u.placedRotation);
         }
-        NetworkObject net = obj.GetComponent<NetworkObject>();
-        if (net != null && IsServer && !net.IsSpawned) { net.Spawn(); }
     }
 
     /// <summary>Hangs every suit on the rack, one after another along rightmostSuitPosition.forward.</summary>
