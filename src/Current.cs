@@ -12,11 +12,14 @@ namespace NewShip
 
         /// <summary>
         /// Flies the hull from now on and applies it to the ship if a round exists (else the next
-        /// round start applies it). A live swap then resets and re-seats what stood on the old one.
+        /// round start applies it). A live swap then resets and re-seats what stood on the old one; a live swap to the
+        /// same hull does nothing.
         /// </summary>
         internal static void Set(HullId hull, string reason, bool live = false)
         {
             var was = Hull;
+            // A live change to the hull flown now swaps nothing (a hello that only carries a new Christmas field).
+            if (live && hull == was) return;
             // Set first: the Applier's last steps read Current.
             Hull = hull;
             bool applied = Applier.Apply(hull);

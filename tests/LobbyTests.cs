@@ -54,6 +54,18 @@ namespace NewShip.Tests
             Assert.Contains("1 scrap for everyone", h.Send("scrap 0 1 20", $"press {hm("Re-seat everything now")}"));
             Assert.Contains("The host re-seated the ship: 0 other objects, 1 scrap", c.Send("frames 5"));
 
+            // The host's Christmas switch reaches the client as a hello naming the hull it already flies: the
+            // decorations follow, the furniture stays.
+            c.Send("move Table 3 0 -5");
+            int up = Count(c.Output, "Christmas decorations up");
+            h.Send($"press {hm("Christmas")} off");
+            Until(c, "Christmas decorations down", h, c);
+            h.Send($"press {hm("Christmas")} on");
+            for (int i = 0; i < 100 && Count(c.Output, "Christmas decorations up") == up; i++) { h.Send("frames 5"); c.Send("frames 5"); }
+            Assert.Contains("Christmas decorations up on the Haulback", c.Output.Substring(c.Output.LastIndexOf("decorations down")));
+            Assert.Contains("Table(Clone) @(3.00, 0.00, -5.00)", c.Send("dump Table(Clone)"));
+            Assert.Equal(1, Count(c.Output, "moved pieces reset"));
+
             // A new round on the client asks afresh.
             c.Send("round");
             Until(c, "Flying the Haulback (the host's pick)", h, c);
