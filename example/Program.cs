@@ -98,6 +98,7 @@ internal static class Program
                 break;
             case "land":
                 if (sor.shipHasLanded) { Console.WriteLine("already landed"); break; }
+                Scene.Ground.SetActive(true);
                 sor.LandOnMoon();
                 Console.WriteLine($"landed on {RoundManager.Instance.currentLevel.PlanetName}");
                 break;
@@ -105,6 +106,7 @@ internal static class Program
                 if (!sor.shipHasLanded) { Console.WriteLine("not landed"); break; }
                 sor.LeaveMoon();
                 for (int i = 0; i < 600 && sor.shipHasLanded; i++) Frames(1);
+                Scene.Ground.SetActive(sor.shipHasLanded);
                 Console.WriteLine(sor.shipHasLanded ? "still leaving" : $"back in orbit, day {sor.gameStats.daysSpent}");
                 break;
             case "deliver":

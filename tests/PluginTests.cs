@@ -102,8 +102,14 @@ namespace NewShip.Tests
                 foreach (var d in new[] { "Terminal", "StartGameLever", "StorageCloset", "FileCabinet", "Bunkbeds", "ShipModels2b/MonitorWall" })
                     At(d, Vecs(before[d])[0] + deltas[d]);
                 var lever = Vecs(ship["StartGameLever"])[0];
+                // The buttons sit on the stock control panel's top and keep their place on it as the desk moves.
+                var panel = VanillaBoxes.All["ControlPanelWTexture"].Parts[0].Box;
                 foreach (var b in new[] { "Teleporter", "InverseTeleporter" }.Select(t => t + "(Clone)/ButtonContainer/ButtonAnimContainer"))
-                    At(b, Vecs(before[b])[0] + PurchasedFixtures.DeskDelta(lever));
+                {
+                    var was = Vecs(before[b])[0];
+                    if (!panel.Contains(new Vec3(was.X, panel.Center.Y, was.Z), 0f) || !was.Near(new Vec3(was.X, panel.Max.Y, was.Z), 0.01f)) bad.Add($"{b} off the panel: {was}");
+                    At(b, was + PurchasedFixtures.DeskDelta(lever));
+                }
                 At("CozyLightsContainer(Clone)/CozyLights", Mothership.Grow(Vecs(before["CozyLightsContainer(Clone)/CozyLights"])[0]));
             }
             else
@@ -141,6 +147,16 @@ namespace NewShip.Tests
             At("ShipHorn(Clone)/HornMesh", HornLayout.MeshPivot(id));
             At("ShipHorn(Clone)/HornCord", HornLayout.CordPivot(id));
             Assert.True(bad.Count == 0, string.Join("\n", bad));
+            if (id != HullId.Mothership)
+            {
+                // Landed on the sample moon's ground, where the stock ship's lowest boxes end: the stairs reach it, and
+                // the take-off hides them.
+                float depth = -VanillaBoxes.Inventory.Min(x => x.Box.Min.Y);
+                var walk = Catwalk.For(id);
+                Assert.Contains($"catwalk: stairs unfolded, {Catwalk.StairSteps(walk, -1, (x, y) => depth)} treads on the terminal side, " +
+                                $"{Catwalk.StairSteps(walk, 1, (x, y) => depth)} on the far side", q.Send($"press {Entry(start, "Verbose log")} on", "land"));
+                Assert.Contains("CatwalkStairs [off]", q.Send("leave", "dump"));
+            }
 
             q.Send($"press {Entry(start, "Hull: Vanilla ship")}", "frames 3");
             // The stock ship's pieces and the bought ones back as they were; other mods' objects and the new suit aside.

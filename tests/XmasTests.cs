@@ -152,7 +152,9 @@ namespace NewShip.Tests
             Assert.Contains("[audio] NewShip.MusicBoxCarol", on);
             Assert.Contains("[audio] RecordPlayerSong", p.Send($"{carol} off"));
             Assert.Contains("[audio] NewShip.MusicBoxCarol", p.Send($"{carol} on"));
+            Assert.Contains("[audio] RecordPlayerSong", p.Send("frames 1800", $"{carol} off"));   // 30 s: the record plays on
             var off = p.Finish("play record", $"press {n("Christmas")} off", "play record");
+            Assert.Contains("record player off", off);
             Assert.Contains("record player on, playing RecordPlayerSong", off);
             var wav = Directory.GetFiles(Path.Combine(p.Work, "played"), "*MusicBoxCarol.wav").First();
             Assert.Equal(44 + 1298304 * 2, new FileInfo(wav).Length);   // 64 beats at 0.46 s, mono 16-bit

@@ -57,11 +57,13 @@ namespace UnityEngine
         public float dopplerLevel { get; set; } = 1f;
         public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
         public AudioClip clip { get; set; }
-        /// True for the clip's length in game time after Play
+        /// A looping source plays its clip over and over until Stop
+        public bool loop { get; set; }
+        /// True for the rest of the clip's length in game time after Play, until Stop when looping
         public bool isPlaying => Time.time < endsAt;
         public float time
         {
-            get => isPlaying ? playhead + (Time.time - startedAt) : playhead;
+            get => !isPlaying ? playhead : loop ? (playhead + Time.time - startedAt) % clip.length : playhead + (Time.time - startedAt);
             set { playhead = value; startedAt = Time.time; }
         }
 
@@ -69,7 +71,7 @@ namespace UnityEngine
         {
             if (clip == null) return;
             startedAt = Time.time;
-            endsAt = startedAt + clip.length - playhead;
+            endsAt = loop ? float.PositiveInfinity : startedAt + clip.length - playhead;
             Write(clip, (int)(playhead * clip.frequency), 1f);
         }
 
