@@ -61,7 +61,7 @@ namespace NewShip.Tests
             h.Send($"press {hm("Christmas")} off");
             Until(c, "Christmas decorations down", h, c);
             h.Send($"press {hm("Christmas")} on");
-            for (int i = 0; i < 100 && Count(c.Output, "Christmas decorations up") == up; i++) { h.Send("frames 5"); c.Send("frames 5"); }
+            Until(() => Count(c.Output, "Christmas decorations up") > up, h, c);
             Assert.Contains("Christmas decorations up on the Haulback", c.Output.Substring(c.Output.LastIndexOf("decorations down")));
             Assert.Contains("Table(Clone) @(3.00, 0.00, -5.00)", c.Send("dump Table(Clone)"));
             Assert.Equal(1, Count(c.Output, "moved pieces reset"));
@@ -157,8 +157,14 @@ namespace NewShip.Tests
         /// Runs the peers a few frames each in turn until `who` has printed `text`
         static void Until(Peer who, string text, params Peer[] peers)
         {
-            for (int i = 0; i < 100 && !who.Output.Contains(text); i++) foreach (var p in peers) p.Send("frames 5");
+            Until(() => who.Output.Contains(text), peers);
             Assert.Contains(text, who.Output);
+        }
+
+        /// Runs the peers a few frames each in turn until done holds (or 100 rounds)
+        static void Until(Func<bool> done, params Peer[] peers)
+        {
+            for (int i = 0; i < 100 && !done(); i++) foreach (var p in peers) p.Send("frames 5");
         }
 
         static int Count(string text, string what) => Regex.Matches(text, Regex.Escape(what)).Count;
