@@ -222,7 +222,7 @@ internal sealed class CatwalkRig : MonoBehaviour
                 uv.Add(new Vector2(across * GrateU + du, along * GrateV + dv));
             }
             // The winding is chosen from the face's normal, so every face points outward
-            if (Vector3.Dot(Vector3.Cross(ps[1] - ps[0], ps[2] - ps[0]), normal) < 0f)
+            if (Vector3.Dot(Vector3.Cross(ps[1] - ps[0], ps[2] - ps[0]), normal) > 0f)
             {
                 tri.AddRange(new[] { b, b + 1, b + 2, b, b + 2, b + 3 });
             }
@@ -291,7 +291,9 @@ internal sealed class CatwalkRig : MonoBehaviour
         foreach (Transform t in this.stairs)
         {
             // Destroy takes effect at the end of the frame, so the children can be removed while
-            // iterating.
+            // iterating. A grate tread's mesh is its own, made at runtime, so it goes too.
+            MeshFilter mf = t.GetComponent<MeshFilter>();
+            if (mf != null && mf.sharedMesh != this.tube && mf.sharedMesh != this.cube) { Destroy(mf.sharedMesh); }
             Destroy(t.gameObject);
         }
         // A fixed seed gives the same grate offsets on every landing.

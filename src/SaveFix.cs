@@ -41,6 +41,8 @@ internal static class SaveFix
 
         Reseat.LoadMemory(file);
 
+        // Cleared on every load so a previous save's run isn't written into this one.
+        storedThisSave = false;
         int boxed = Current.Spec == null ? 0 : StoreDefaults(sor, ship, file);
 
         List<PlaceableShipObject> placed = Reseat.Placed();
@@ -147,8 +149,6 @@ internal static class SaveFix
     /// </summary>
     private static int StoreDefaults(StartOfRound sor, Transform ship, string file)
     {
-        // Cleared on every load so a previous save's run isn't written into this one.
-        storedThisSave = false;
         bool done = false;
         try { done = ES3.KeyExists(StoredKey, file) && ES3.Load<bool>(StoredKey, file); }
         catch (Exception e) { Plugin.Log.LogWarning($"Couldn't read the stored-furniture flag: {e.Message}"); }

@@ -117,7 +117,7 @@ static class XmasDeco
     static bool Load()
     {
         // The bundle stays loaded across rebuilds; only TakeDown unloads it.
-        if (bundle != null) return true;
+        if (bundle != null) return atlas != null;
         string path = Path.Combine(
             Path.GetDirectoryName(typeof(Plugin).Assembly.Location) ?? ".", BundleFile);
         if (!File.Exists(path)) { Plugin.Log.LogWarning($"No {BundleFile} next to NewShip.dll; no Christmas decorations"); return false; }

@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace NewShip;
 
-// A Gift box under the ship's tree, spawned on the host once per in-game morning while
+// A Gift box under the ship's tree, spawned on the host on the first landing of each quota while
 // Christmas is on. The save remembers the quota and day it was dealt on, so a reload
 // doesn't roll it again. F6 drops one at once.
 
@@ -65,7 +65,7 @@ internal static class XmasGift
     /// <summary>
     /// Vanilla Gift box under the tree: the item list's box, spawned the way round scrap is
     /// (fallTime 0, isInShipRoom and isInElevator true, SyncScrapValuesClientRpc with a value
-    /// in the item's range times the round's scrap multiplier). F6 forces it; auto is once a morning.
+    /// in the item's range times the round's scrap multiplier). F6 forces it; auto is once a quota.
     /// </summary>
     internal static string Drop(bool force)
     {

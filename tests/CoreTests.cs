@@ -21,6 +21,8 @@ namespace NewShip.Tests
                 Assert.True(s.Room.Contains(s.StrictRoom.Min, 0.01f) && s.Room.Contains(s.StrictRoom.Max, 0.01f), id + " strict room");
                 Assert.True(s.Room.Contains(s.SuitRackStart, 0.01f), id + " rack");
                 Assert.True(s.SuitCapacity >= 1);
+                // The bounds hold every solid, the porch's too.
+                Assert.All(s.Interior, o => Assert.True(s.Bounds.Contains(o.Box.Min, 0.01f) && s.Bounds.Contains(o.Box.Max, 0.01f), id + " " + o.Name));
             }
             Assert.Null(Catalog.Get(HullId.Vanilla));
             Assert.False(Catalog.Get(HullId.BattleBus).Built);

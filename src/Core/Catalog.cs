@@ -207,7 +207,7 @@ namespace NewShip.Core
                 BundleFile = "newship_battlebus", Prefab = "NewShip_BattleBus",
                 Summary = "blue bus under an azure and white balloon",
                 Room = Box3.FromMinMax(D(BusX0, -BusHalfWidth, -0.9f), D(BusX1, BusHalfWidth, 4.6f)),
-                Bounds = Box3.FromMinMax(D(-10.2f, -outer - 2.5f, -0.9f), D(10f, outer + 2.5f, 18.62f)),
+                Bounds = Box3.FromMinMax(D(-11.1f, -outer - 2.5f, -0.9f), D(10f, outer + 2.5f, 18.62f)),
                 SuitRackStart = D(-7.3f, -BusHalfWidth + 0.09f + 0.39f + 0.02f, MuShelfTop),
                 SuitRackDir = new Vec3(1, 0, 0), SuitRackLength = 2.16f, StoredByDefault = StoredByDefault,
             };
@@ -312,8 +312,8 @@ namespace NewShip.Core
             AddSolid("COL_porch_rail_T", -10.97f, -PorchHalfWidth, PorchTop, PorchX1, -(PorchHalfWidth - PorchRailW), 0.98f, ref b);
             // The rear wall is built as two jambs and a lintel, leaving a doorway ±1.85 wide and
             // LtDoorH (3.8) tall.
-            AddSolid("COL_rear_F", PorchX1, LtDoorHalf, 0f, BusX0, BusHalfWidth + BusWall, BusWallH, ref b);
-            AddSolid("COL_rear_T", PorchX1, -(BusHalfWidth + BusWall), 0f, BusX0, -LtDoorHalf, BusWallH, ref b);
+            AddSolid("COL_rear_F", PorchX1, LtDoorHalf, 0f, BusX0, BusHalfWidth + BusWall, 4.6f, ref b);
+            AddSolid("COL_rear_T", PorchX1, -(BusHalfWidth + BusWall), 0f, BusX0, -LtDoorHalf, 4.6f, ref b);
             AddSolid("COL_rear_top", PorchX1, -LtDoorHalf, LtDoorH, BusX0, LtDoorHalf, 4.6f, ref b);
 
             // Seat rows: a 1.2 pitch, 0.64 long, reaching from 1.95 out to 3.45 from the
