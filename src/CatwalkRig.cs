@@ -124,10 +124,9 @@ internal sealed class CatwalkRig : MonoBehaviour
         // The part's size has Z up, and Unity is X,Z,Y
         var size = new Vector3(p.Size.X, p.Size.Z, p.Size.Y);
 
-        // Block and Ramp are collision only, Grate and Metal are only drawn, and the default kind
-        // value is both.
-        bool view = p.Kind == default(CatwalkKind) || p.Kind == CatwalkKind.Grate || p.Kind == CatwalkKind.Metal;
-        bool solid = p.Kind == default(CatwalkKind) || p.Kind == CatwalkKind.Block || p.Kind == CatwalkKind.Ramp;
+        // Block and Ramp are collision only, Grate and Metal are only drawn, and Deck is both.
+        bool view = p.Kind == CatwalkKind.Deck || p.Kind == CatwalkKind.Grate || p.Kind == CatwalkKind.Metal;
+        bool solid = p.Kind == CatwalkKind.Deck || p.Kind == CatwalkKind.Block || p.Kind == CatwalkKind.Ramp;
         if (solid)
         {
             go.AddComponent<BoxCollider>().size = size;

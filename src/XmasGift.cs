@@ -17,7 +17,7 @@ internal static class XmasGift
     const string SaveDays = "NewShip_XmasGiftDays";
     static bool wasLanded;
 
-    /// <summary>Landing tick, 4 Hz via XmasDeco.</summary>
+    /// <summary>Landing tick, every frame from the StartOfRound.Update postfix (Net).</summary>
     internal static void Tick()
     {
         var start = StartOfRound.Instance;

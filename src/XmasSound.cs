@@ -19,7 +19,7 @@ internal static class XmasSound
     /// int.MinValue never equals a real key, so the first qualifying landing always rings.
     /// </summary>
     static int lastDayKey = int.MinValue;
-    static UnityEngine.AudioClip _bells, _carol;
+    static AudioClip _bells, _carol;
     static AudioSource _src;
     static bool wasLanded;
     internal static int StingsPlayed;
@@ -33,8 +33,8 @@ internal static class XmasSound
     static bool On => Plugin.Xmas != null && Plugin.Xmas.On;
 
     /// <summary>
-    /// Landing tick, called 4 Hz from XmasDeco: the bells go off once when a landing lands
-    /// in a new in-game day. Client-side; TimeOfDay is synced by the server.
+    /// Landing tick, every frame from the StartOfRound.Update postfix (Net): the bells go off once
+    /// when a landing lands in a new in-game day. Client-side; TimeOfDay is synced by the server.
     /// </summary>
     internal static void Tick()
     {
@@ -71,9 +71,9 @@ internal static class XmasSound
     internal static class RecordPlayer
     {
         // every trigger we took over, with its own vanilla loop
-        static readonly System.Collections.Generic.Dictionary<AnimatedObjectTrigger, AudioClip> vanilla = new();
-        static readonly HarmonyLib.AccessTools.FieldRef<AnimatedObjectTrigger, float> audioTime =
-            HarmonyLib.AccessTools.FieldRefAccess<AnimatedObjectTrigger, float>("audioTime");
+        static readonly Dictionary<AnimatedObjectTrigger, AudioClip> vanilla = new();
+        static readonly AccessTools.FieldRef<AnimatedObjectTrigger, float> audioTime =
+            AccessTools.FieldRefAccess<AnimatedObjectTrigger, float>("audioTime");
 
         static bool IsRecordPlayer(AnimatedObjectTrigger t)
         {
@@ -198,16 +198,15 @@ internal static class XmasSound
     /// Synthesised sleigh bells: strokes of three partial stacks each, with inharmonic
     /// overtones damped faster than the one below and a short click, then high-passed.
     /// </summary>
-    static UnityEngine.AudioClip MakeBells()
+    static AudioClip MakeBells()
     {
-        const int Rate = 44100;
         // Fixed seed: the clip comes out the same every run.
         var rnd = new System.Random(1225);
         float dur = 1.7f;
         // 1.7 s at 44100 Hz is 74970 samples.
         var buf = new float[(int)(dur * Rate)];
         float t0 = 0f;
-        int toys = 15435; // 350 ms of ring per stroke
+        int ringLen = 15435; // 350 ms of ring per stroke
         for (int n = 0; n < 13; n++)
         {
             // Gaps of 70 to 130 ms, each stroke's gap 4 ms longer than the last.
@@ -228,7 +227,7 @@ internal static class XmasSound
                 float p4 = 6f * (float)rnd.NextDouble();
                 // Each stack lands up to 12 ms after the stroke time.
                 int i0 = (int)((t0 + 0.012f * (float)rnd.NextDouble()) * Rate);
-                for (int i = 0; i < toys && i0 + i < buf.Length; i++)
+                for (int i = 0; i < ringLen && i0 + i < buf.Length; i++)
                 {
                     float tt = i / (float)Rate;
                     float ph = 2 * Mathf.PI * f0 * tt;
@@ -266,7 +265,7 @@ internal static class XmasSound
     /// The record player's carol as a music box: the melody as tines at 0.46 s a beat,
     /// the bass roots on every second beat, looped.
     /// </summary>
-    static UnityEngine.AudioClip MakeCarol()
+    static AudioClip MakeCarol()
     {
         const float Beat = 0.46f;
         var rnd = new System.Random(1224);
@@ -325,7 +324,6 @@ internal static class XmasSound
     /// </summary>
     static void Tine(float[] buf, float start, float f, float amp, System.Random R)
     {
-        const int Rate = 44100;
         const int L = 97020; // 2.2 s
         int i0 = Mathf.Max(0, (int)(start * Rate));
         // Higher notes die faster: 523 Hz decays at about 2.18 per second, 262 Hz at about 1.89.
@@ -371,7 +369,7 @@ internal static class XmasSound
     /// Shared tail: normalises to peakTo; one-shots get a 20 ms fade to zero so
     /// back-to-back plays don't click.
     /// </summary>
-    static UnityEngine.AudioClip Finish(string name, float[] buf, float peakTo, bool loop)
+    static AudioClip Finish(string name, float[] buf, float peakTo, bool loop)
     {
         float peak = 0f;
         foreach (float v in buf)
@@ -387,7 +385,7 @@ internal static class XmasSound
                 buf[buf.Length - 1 - i] *= i / (float)fade;
         }
         // Mono, 44100 Hz, not streamed.
-        var clip = UnityEngine.AudioClip.Create(name, buf.Length, 1, Rate, false);
+        var clip = AudioClip.Create(name, buf.Length, 1, Rate, false);
         clip.SetData(buf, 0);
         return clip;
     }
