@@ -15,8 +15,7 @@ namespace NewShip.Core
     public static class Catalog
     {
         /// <summary>
-        /// Added to design x in D, so design x 0 lands at ship x 1.3; the Lantern and Mule builders
-        /// also use it as their InsidePos spacing.
+        /// Added to design x in D, so design x 0 lands at ship x 1.3.
         /// </summary>
         public const float DesignToShipX = 1.3f;
         /// <summary>
@@ -147,28 +146,27 @@ namespace NewShip.Core
         }
 
         /// <summary>
-        /// Returns a new array on each call; the second axle reuses MuBoothX, so both values are
-        /// 5.6 and change together.
+        /// Returns a new array on each call.
         /// </summary>
-        public static float[] AxleX { get { return new[] { -4.45f, MuBoothX }; } }
+        public static float[] AxleX { get { return new[] { -4.45f, 5.6f }; } }
 
-        private static void AddSocket(string name, Vec3 p, float yaw, string drives, float scale, ref BusBuild z)
+        private static void AddSocket(string name, Vec3 p, float yaw, string drives, float scale, ref BusBuild a)
         {
-            z.s.Sockets.Add(new Socket(name, p, yaw, drives, scale));
+            a.s.Sockets.Add(new Socket(name, p, yaw, drives, scale));
         }
 
         /// <summary>
         /// Takes ship-space corners already converted by the caller. They are sorted per axis
         /// first, so the two corners may come in any order.
         /// </summary>
-        private static void AddBox(string n, HullPart part, Vec3 lo, Vec3 hi, ref BusBuild z)
+        private static void AddBox(string n, HullPart part, Vec3 lo, Vec3 hi, ref BusBuild a)
         {
-            z.s.Proxies.Add(Proxy.Box(n, part, Box3.FromMinMax(Min(lo, hi), Max(lo, hi))));
+            a.s.Proxies.Add(Proxy.Box(n, part, Box3.FromMinMax(Min(lo, hi), Max(lo, hi))));
         }
 
-        private static void AddCapsule(string n, HullPart part, Vec3 a, Vec3 b, float r, ref BusBuild z)
+        private static void AddCapsule(string n, HullPart part, Vec3 p, Vec3 q, float r, ref BusBuild a)
         {
-            z.s.Proxies.Add(Proxy.Capsule(n, part, a, b, r));
+            a.s.Proxies.Add(Proxy.Capsule(n, part, p, q, r));
         }
 
         /// <summary>
@@ -177,9 +175,9 @@ namespace NewShip.Core
         /// gives the bare wall height instead of NaN. With outer 3.7: y = 0 gives 4.6, and y = ±1
         /// gives about 4.55.
         /// </summary>
-        private static float RoofHeight(float y, ref BusBuild z)
+        private static float RoofHeight(float y, ref BusBuild a)
         {
-            return BusWallH + BusRoofRise * (float)Math.Sqrt(Math.Max(0f, 1f - y / z.outer * (y / z.outer)));
+            return BusWallH + BusRoofRise * (float)Math.Sqrt(Math.Max(0f, 1f - y / a.outer * (y / a.outer)));
         }
 
         /// <summary>
@@ -208,7 +206,7 @@ namespace NewShip.Core
                 Summary = "blue bus under an azure and white balloon",
                 Room = Box3.FromMinMax(D(BusX0, -BusHalfWidth, -0.9f), D(BusX1, BusHalfWidth, 4.6f)),
                 Bounds = Box3.FromMinMax(D(-11.1f, -outer - 2.5f, -0.9f), D(10f, outer + 2.5f, 18.62f)),
-                SuitRackStart = D(-7.3f, -BusHalfWidth + 0.09f + 0.39f + 0.02f, MuShelfTop),
+                SuitRackStart = D(-7.3f, -BusHalfWidth + 0.09f + 0.39f + 0.02f, 2.75f),
                 SuitRackDir = new Vec3(1, 0, 0), SuitRackLength = 2.16f, StoredByDefault = StoredByDefault,
             };
             // Set after the initializer and inset from Room: 0.6 at the back and sides, 0.9 at the
@@ -222,12 +220,12 @@ namespace NewShip.Core
             // The y offset places the lever 0.42 in from the far wall: 3.55 − 0.11 − 0.31 = 3.13.
             AddSocket("MagnetLever", D(6.35f, BusHalfWidth - 0.11f - 0.31f, 1.6f), 90, "MagnetLever", 1f, ref b);
             AddSocket("Plaque", D(3.0f, BusHalfWidth, 2.0f), 90, "CrewAwards plaque wall", 1f, ref b);
-            AddSocket("ShipCamera", D(8.2f, -BusHalfWidth + BalloonX, 2.8f), -160, "Cameras/ShipCamera", 1f, ref b);
+            AddSocket("ShipCamera", D(8.2f, -BusHalfWidth + 0.4f, 2.8f), -160, "Cameras/ShipCamera", 1f, ref b);
             AddSocket("DoorCamera", D(PorchX0 + 2.0f, -BusHalfWidth, 3.2f), 180, "Cameras/FrontDoorSecurityCam", 1f, ref b);
             AddSocket("DoorPanel", D(PorchX0 + 2.55f, -2.33f, 1.5f), 0, "AnimatedShipDoor/HangarDoorButtonPanel", 1f, ref b);
-            AddSocket("LightSwitch", D(PorchX0 + 2.55f, HbPodFX0, MuHatchHalf), 0, "LightSwitchContainer", 1f, ref b);
+            AddSocket("LightSwitch", D(PorchX0 + 2.55f, 1.9f, 1.4f), 0, "LightSwitchContainer", 1f, ref b);
             AddSocket("Closet", D(-7.25f, BusHalfWidth - 0.1f - 0.51f, 0f), 90, "StorageCloset", 1f, ref b);
-            AddSocket("Charger", D(-5.55f, BusHalfWidth - MuWall, 2.05f), 90, "ShipModels2b/ChargeStation", 1f, ref b);
+            AddSocket("Charger", D(-5.55f, BusHalfWidth - 0.25f, 2.05f), 90, "ShipModels2b/ChargeStation", 1f, ref b);
             AddSocket("SuitRack", b.s.SuitRackStart, 0f, "StartOfRound.rightmostSuitPosition", 1f, ref b);
             AddSocket("FileCabinet", D(-2.98f, -BusHalfWidth + 0.55f, 0f), -90, "FileCabinet", 1f, ref b);
             AddSocket("Bunks", D(3.88f, BusHalfWidth - 0.1f - 0.52f, 0f), 90, "Bunkbeds", BunkScale, ref b);
@@ -251,16 +249,15 @@ namespace NewShip.Core
             for (int i = 0; i < 11; i++)
                 AddSocket("InsidePos" + (i + 1), D(-7.0f + i * 1.35f, i % 2 == 0 ? -0.35f : 0.35f, 0.1f), 0, "StartOfRound.insideShipPositions[" + i + "]", 1f, ref b);
 
-            // The shell proxy spans from the porch edge to the nose and from the truss foot (−0.3)
-            // up to the wall tops; the curved roof is covered by the narrower roof box on top of
-            // it.
-            AddBox("body", HullPart.Body, D(PorchX1, -outer, MuTrussFoot), D(8.75f, outer, BusWallH), ref b);
+            // The shell proxy spans from the porch edge to the nose and from −0.3 up to the wall
+            // tops; the curved roof is covered by the narrower roof box on top of it.
+            AddBox("body", HullPart.Body, D(PorchX1, -outer, -0.3f), D(8.75f, outer, BusWallH), ref b);
             AddBox("roof", HullPart.Body, D(PorchX1, -outer * 0.8f, BusWallH), D(8.75f, outer * 0.8f, 4.72f), ref b);
-            AddBox("nose", HullPart.Body, D(8.75f, -outer, MuTrussFoot), D(9.8f, outer, 1.0f), ref b);
+            AddBox("nose", HullPart.Body, D(8.75f, -outer, -0.3f), D(9.8f, outer, 1.0f), ref b);
             AddBox("rear_bumper", HullPart.Body, D(PorchX1 - 0.4f, -outer, -0.45f), D(PorchX1, outer, -0.1f), ref b);
             AddBox("roof_units", HullPart.Body, D(BusX0 + 1.5f, -1.6f, 4.6f), D(BusX1 - 1.0f, 1.6f, 5.2f), ref b);
-            // Inset from the outer sides by HbBunkScale (0.9), giving a belly 5.6 wide.
-            AddBox("belly", HullPart.Undercarriage, D(-6.8f, -outer + HbBunkScale, MuTrussFoot), D(7.8f, outer - HbBunkScale, 0.15f), ref b);
+            // Inset from the outer sides by 0.9, giving a belly 5.6 wide.
+            AddBox("belly", HullPart.Undercarriage, D(-6.8f, -outer + 0.9f, -0.3f), D(7.8f, outer - 0.9f, 0.15f), ref b);
 
             // Adds four wheel boxes, one per axle and side. Wheels at negative x are named rear
             // and the one at 5.6 front; side −1 is named terminal and +1 far.
@@ -268,16 +265,16 @@ namespace NewShip.Core
                 foreach (float side in new[] { -1f, 1f })
                 {
                     // Wheels sit 0.25 inside the cabin wall: ±(3.55 − 0.25) = ±3.3.
-                    float y = side * (BusHalfWidth - MuWall);
+                    float y = side * (BusHalfWidth - 0.25f);
                     AddBox("wheel_" + (ax < 0 ? "rear" : "front") + "_" + (side < 0 ? "terminal" : "far"), HullPart.Undercarriage,
                        D(ax - WheelR, y - 0.38f, -UndersideLift), D(ax + WheelR, y + 0.38f, 0.65f), ref b);
                 }
 
             int k = 0;
-            // Four rig arms run from the ring down to the roof. tx −6.4 is the aft pair and LtX1 −
-            // 1 = 6.4 the forward pair; side ±1 picks the cross position. Each arm is two capsules
-            // that meet at a hip point.
-            foreach (var (tx, side) in new[] { (-6.4f, -1f), (-6.4f, 1f), (LtX1 - 1.0f, -1f), (LtX1 - 1.0f, 1f) })
+            // Four rig arms run from the ring down to the roof. tx −6.4 is the aft pair and 6.4 the
+            // forward pair; side ±1 picks the cross position. Each arm is two capsules that meet
+            // at a hip point.
+            foreach (var (tx, side) in new[] { (-6.4f, -1f), (-6.4f, 1f), (6.4f, -1f), (6.4f, 1f) })
             {
                 // The upper end sits 55% of the way from the balloon axis to tx. For tx −6.4 that
                 // is 0.4 + (−6.8)(0.55) = −3.34 at height 6.95.
@@ -295,7 +292,7 @@ namespace NewShip.Core
             // The ring box sits from 0.75 below to 0.6 above RingZ: heights 6.25 to 7.6.
             AddBox("ring", HullPart.Rig, D(-4.45f, -2.8f, RingZ - 0.75f), D(5.25f, 2.8f, RingZ + 0.6f), ref b);
             float proX = -4.68f;
-            AddBox("propeller", HullPart.Rig, D(proX - 1.0f, -1.9f, 5.1f), D(proX + 0.6f, HbPodFX0, 8.9f), ref b);
+            AddBox("propeller", HullPart.Rig, D(proX - 1.0f, -1.9f, 5.1f), D(proX + 0.6f, 1.9f, 8.9f), ref b);
             const float h = 0.52f;
             // A vertical capsule centred at BalloonZ with half-length 0.52 and radius 5.2 reaches
             // 12.9 + 0.52 + 5.2 = 18.62, the top of Bounds.
@@ -303,18 +300,18 @@ namespace NewShip.Core
 
             AddSolid("COL_dash_ext", 7.27f, -1.1f, 0f, 7.75f, BusHalfWidth, 1.05f, ref b);
             AddSolid("COL_dashboard", 7.7f, -BusHalfWidth, 0f, BusX1, BusHalfWidth, 1.05f, ref b);
-            AddSolid("COL_front", BusX1, -(BusHalfWidth + BusWall), 0f, 8.75f, BusHalfWidth + BusWall, 4.6f, ref b);
-            AddSolid("COL_nose", 8.75f, -(BusHalfWidth + BusWall), MuTrussFoot, 9.8f, BusHalfWidth + BusWall, 1.0f, ref b);
+            AddSolid("COL_front", BusX1, -outer, 0f, 8.75f, outer, 4.6f, ref b);
+            AddSolid("COL_nose", 8.75f, -outer, -0.3f, 9.8f, outer, 1.0f, ref b);
             AddSolid("COL_porch_back_F", PorchX0, 0.6f, PorchTop, PorchX0 + PorchRailW, PorchHalfWidth, 0.98f, ref b);
             AddSolid("COL_porch_back_T", PorchX0, -PorchHalfWidth, PorchTop, PorchX0 + PorchRailW, -0.6f, 0.98f, ref b);
             AddSolid("COL_porch_deck", PorchX0, -PorchHalfWidth, PorchTop - PorchDeck, PorchX1, PorchHalfWidth, PorchTop, ref b);
             AddSolid("COL_porch_rail_F", -10.97f, PorchHalfWidth - PorchRailW, PorchTop, PorchX1, PorchHalfWidth, 0.98f, ref b);
             AddSolid("COL_porch_rail_T", -10.97f, -PorchHalfWidth, PorchTop, PorchX1, -(PorchHalfWidth - PorchRailW), 0.98f, ref b);
             // The rear wall is built as two jambs and a lintel, leaving a doorway ±1.85 wide and
-            // LtDoorH (3.8) tall.
-            AddSolid("COL_rear_F", PorchX1, LtDoorHalf, 0f, BusX0, BusHalfWidth + BusWall, 4.6f, ref b);
-            AddSolid("COL_rear_T", PorchX1, -(BusHalfWidth + BusWall), 0f, BusX0, -LtDoorHalf, 4.6f, ref b);
-            AddSolid("COL_rear_top", PorchX1, -LtDoorHalf, LtDoorH, BusX0, LtDoorHalf, 4.6f, ref b);
+            // 3.8 tall.
+            AddSolid("COL_rear_F", PorchX1, 1.85f, 0f, BusX0, outer, 4.6f, ref b);
+            AddSolid("COL_rear_T", PorchX1, -outer, 0f, BusX0, -1.85f, 4.6f, ref b);
+            AddSolid("COL_rear_top", PorchX1, -1.85f, 3.8f, BusX0, 1.85f, 4.6f, ref b);
 
             // Seat rows: a 1.2 pitch, 0.64 long, reaching from 1.95 out to 3.45 from the
             // centreline.
@@ -330,8 +327,8 @@ namespace NewShip.Core
                 float xa = -1.76f + i * st;
                 AddSolid("COL_seat_T" + i, xa, -so, 0f, xa + sw, -sr, 1.15f, ref b);
             }
-            AddSolid("COL_side_F", PorchX1, BusHalfWidth, 0f, 8.75f, BusHalfWidth + BusWall, BusWallH, ref b);
-            AddSolid("COL_side_T", PorchX1, -(BusHalfWidth + BusWall), 0f, 8.75f, -BusHalfWidth, BusWallH, ref b);
+            AddSolid("COL_side_F", PorchX1, BusHalfWidth, 0f, 8.75f, outer, BusWallH, ref b);
+            AddSolid("COL_side_T", PorchX1, -outer, 0f, 8.75f, -BusHalfWidth, BusWallH, ref b);
             AddSolid("COL_well_FF", 4.98f, 2.85f, 0f, 6.22f, BusHalfWidth, 0.75f, ref b);
             AddSolid("COL_well_FT", 4.98f, -BusHalfWidth, 0f, 6.22f, -2.85f, 0.75f, ref b);
             AddSolid("COL_well_RF", -5.07f, 2.85f, 0f, -3.83f, BusHalfWidth, 0.75f, ref b);
@@ -346,9 +343,9 @@ namespace NewShip.Core
             // terminal side.
             float[] poles = { -1.95f, 0.1f, 2.75f };
             for (int i = 0; i < 3; i++)
-                AddSolid("Pole_F" + i, poles[i] - 0.029f, 1.79f, 0f, poles[i] + 0.029f, LtDoorHalf, 2.95f, ref b);
+                AddSolid("Pole_F" + i, poles[i] - 0.029f, 1.79f, 0f, poles[i] + 0.029f, 1.85f, 2.95f, ref b);
             for (int i = 0; i < 3; i++)
-                AddSolid("Pole_T" + i, poles[i] - 0.029f, -LtDoorHalf, 0f, poles[i] + 0.029f, -1.79f, 2.95f, ref b);
+                AddSolid("Pole_T" + i, poles[i] - 0.029f, -1.85f, 0f, poles[i] + 0.029f, -1.79f, 2.95f, ref b);
             AddSolid("RearLadder", -8.855f, -3.095f, 1.133f, -8.527f, -2.605f, 4.389f, ref b);
             AddSolid("RouteSign", 8.4f, -1.2f, 3.18f, 8.55f, 1.2f, 3.42f, ref b);
             AddSolid("SeatGrab_F", -1.815f, 1.988f, 1.09f, 1.821f, 3.412f, 1.198f, ref b);
@@ -365,13 +362,13 @@ namespace NewShip.Core
             AddSolid("WellNosing_FT", 4.961f, -2.86f, 0.009f, 6.239f, -2.816f, 0.784f, ref b);
             AddSolid("WellNosing_RF", -5.089f, 2.816f, 0.009f, -3.811f, 2.86f, 0.784f, ref b);
             AddSolid("WellNosing_RT", -5.089f, -2.86f, 0.009f, -3.811f, -2.816f, 0.784f, ref b);
-            AddSolid("WinFrame_F", -4.95f, 3.48f, 1.1f, 8.35f, BusHalfWidth + BusWall, 2.8f, ref b);
-            AddSolid("WinFrame_T", -1.7f, -(BusHalfWidth + BusWall), 1.1f, 8.35f, -3.48f, 2.8f, ref b);
+            AddSolid("WinFrame_F", -4.95f, 3.48f, 1.1f, 8.35f, outer, 2.8f, ref b);
+            AddSolid("WinFrame_T", -1.7f, -outer, 1.1f, 8.35f, -3.48f, 2.8f, ref b);
 
             // Half of the ceiling cross-profile as (across offset, height) pairs, from the wall at
             // 3.55 (3.21 high) to the centre (4.45 high). Offsets are design y values and do not
             // go through D.
-            foreach (var (x, top) in new[] { (BusHalfWidth, 3.21f), (3.3f, 3.64f), (BusHalfWidth - 0.45f, 3.81f), (2.9f, 3.93f),
+            foreach (var (x, top) in new[] { (BusHalfWidth, 3.21f), (3.3f, 3.64f), (3.1f, 3.81f), (2.9f, 3.93f),
                                              (2.7f, 4.03f), (2.4f, 4.11f), (2.0f, 4.23f), (1.6f, 4.32f), (1.1f, 4.39f), (0.7f, 4.43f), (0.0f, 4.45f) })
             {
                 // Mirrors each point; the centre point x = 0 is added only once, so the 11 pairs
@@ -426,7 +423,7 @@ namespace NewShip.Core
                 Summary = "armoured salvage tug with an airlock and a raised bridge",
                 Room = Box3.FromMinMax(D(HbX0, -halfw, -0.9f), D(HbX1, halfw, HbCeiling)),
                 Bounds = Box3.FromMinMax(D(-11.1f, -6.2f, -0.9f), D(10.4f, 6.2f, 8.6f)),
-                SuitRackStart = D(-5.55f, -halfw + 0.39f + 0.03f, MuShelfTop),
+                SuitRackStart = D(-5.55f, -halfw + 0.39f + 0.03f, 2.75f),
                 SuitRackDir = new Vec3(1, 0, 0), SuitRackLength = 2.6f,
             }};
             // Covers only the hold between the airlock (−6.1) and the steps (from 3.6), inset 0.6
@@ -467,9 +464,9 @@ namespace NewShip.Core
             // roof is 4.2 + 0.3 = 4.5. pod is 3.8 + 0.2 + 0.85 = 4.85, so each pod capsule's inner
             // surface sits 0.2 outside the hull.
             const float roof = HbCeiling + HbRoof, pod = outer + 0.2f + HbPodR;
-            AddBox("body", HullPart.Body, D(HbX0 - HbWall, -outer, MuTrussFoot), D(HbX1 + HbWall, outer, roof), ref a);
+            AddBox("body", HullPart.Body, D(HbX0 - HbWall, -outer, -0.3f), D(HbX1 + HbWall, outer, roof), ref a);
             AddBox("windscreen", HullPart.Body, D(HbX1, -outer, 1.5f), D(9.45f, outer, roof), ref a);
-            AddBox("belly", HullPart.Undercarriage, D(-8.1f, -outer + 0.6f, -0.45f), D(7.9f, outer - 0.6f, MuTrussFoot), ref a);
+            AddBox("belly", HullPart.Undercarriage, D(-8.1f, -outer + 0.6f, -0.45f), D(7.9f, outer - 0.6f, -0.3f), ref a);
             // The pods differ in length: the terminal pod spans x 3.9 to 7.9, the far pod 1.9 to
             // 7.9.
             AddCapsule("pod_T", HullPart.Body, D(HbPodTX0, -pod, HbPodZ), D(HbPodTX1, -pod, HbPodZ), HbPodR, ref a);
@@ -583,8 +580,8 @@ namespace NewShip.Core
                 BundleFile = "newship_lantern", Prefab = "NewShip_Lantern",
                 Summary = "observation lander with windows all round, a loft and a glass cupola",
                 Room = Box3.FromMinMax(D(LtX0, -halfw, -0.9f), D(LtX1, halfw, top)),
-                Bounds = Box3.FromMinMax(D(-11.1f, -outer - 1.5f, -0.9f), D(MuX1, outer + 1.5f, 9.0f)),
-                SuitRackStart = D(-7.3f, -halfw + 0.39f + 0.03f, MuShelfTop),
+                Bounds = Box3.FromMinMax(D(-11.1f, -outer - 1.5f, -0.9f), D(9.4f, outer + 1.5f, 9.0f)),
+                SuitRackStart = D(-7.3f, -halfw + 0.39f + 0.03f, 2.75f),
                 SuitRackDir = new Vec3(1, 0, 0), SuitRackLength = 2.6f,
             }};
             // Stops at 3.3, under the deck beams at 3.42.
@@ -594,16 +591,15 @@ namespace NewShip.Core
             AddSocket("Clipboard", D(LtX1 - 0.45f, 1.05f, 1.05f), 180, "ClipboardManual", 1f, ref a);
             AddSocket("MagnetLever", D(LtX1 - 1.13f, -1.15f, 0.5f), 180, "MagnetLever", 1f, ref a);
             AddSocket("Terminal", D(4.02f, -halfw + 0.99f + 0.04f, 0), -90, "Terminal", 1f, ref a);
-            // The x coordinate reuses BusWallH, so it is 3.35.
-            AddSocket("MonitorWall", D(BusWallH, halfw - 0.915f - 0.04f, 1.95f), 90, "ShipModels2b/MonitorWall", LtMonitorScale, ref a);
+            AddSocket("MonitorWall", D(3.35f, halfw - 0.915f - 0.04f, 1.95f), 90, "ShipModels2b/MonitorWall", LtMonitorScale, ref a);
             AddSocket("Plaque", D(-0.6f, halfw, 2), 90, "CrewAwards plaque wall", 1f, ref a);
             AddSocket("Vent", D(-3.0f, halfw - 0.3f, 0), 90, "VentEntrance", 1f, ref a);
-            AddSocket("Charger", D(-4.6f, halfw - MuWall, 1.6f), 90, "ShipModels2b/ChargeStation", 1f, ref a);
+            AddSocket("Charger", D(-4.6f, halfw - 0.25f, 1.6f), 90, "ShipModels2b/ChargeStation", 1f, ref a);
             AddSocket("Closet", D(-6.3f, halfw - 0.51f - 0.05f, 0), 90, "StorageCloset", 1f, ref a);
             AddSocket("SuitRack", a.s.SuitRackStart, 0f, "StartOfRound.rightmostSuitPosition", 1f, ref a);
             AddSocket("FileCabinet", D(-3.1f, -halfw + 0.12f + 0.46f, 0), -90, "FileCabinet", 1f, ref a);
-            AddSocket("DoorPanel", D(PorchX0 + 2.45f, -2.47f, 1.5f), 0, "AnimatedShipDoor/HangarDoorButtonPanel", 1f, ref a);
-            AddSocket("LightSwitch", D(PorchX0 + 2.45f, 2.4f, MuHatchHalf), 0, "LightSwitchContainer", 1f, ref a);
+            AddSocket("DoorPanel", D(-8.55f, -2.47f, 1.5f), 0, "AnimatedShipDoor/HangarDoorButtonPanel", 1f, ref a);
+            AddSocket("LightSwitch", D(-8.55f, 2.4f, 1.4f), 0, "LightSwitchContainer", 1f, ref a);
             // The bunks stand on the loft floor at LtLoftZ, 2.69 to the far side.
             AddSocket("Bunks", D(0.3f, 1.75f + 0.94f, LtLoftZ), 90, "Bunkbeds", LtBunkScale, ref a);
             AddSocket("CeilingLights", D(-1.0f, 0f, 3.25f), 0, "ShipElectricLights", 1f, ref a);
@@ -618,10 +614,10 @@ namespace NewShip.Core
                 AddSocket("Spawn" + (i + 1), D(-6.6f + (i / 2) * 1.0f, i % 2 == 0 ? -0.6f : 0.6f, 0f), 0, "StartOfRound.playerSpawnPositions[" + i + "]", 1f, ref a);
             // Runs from LtCornerAft (−7.6) in steps of 1.3 to 5.4.
             for (int i = 0; i < 11; i++)
-                AddSocket("InsidePos" + (i + 1), D(LtCornerAft + i * DesignToShipX, i % 2 == 0 ? -0.35f : 0.35f, 0.1f), 0, "StartOfRound.insideShipPositions[" + i + "]", 1f, ref a);
+                AddSocket("InsidePos" + (i + 1), D(LtCornerAft + i * 1.3f, i % 2 == 0 ? -0.35f : 0.35f, 0.1f), 0, "StartOfRound.insideShipPositions[" + i + "]", 1f, ref a);
 
-            AddBox("body", HullPart.Body, D(LtX0 - LtWall, -outer, MuTrussFoot), D(LtX1 + LtWall, outer, LtLoftZ), ref a);
-            AddBox("belly", HullPart.Undercarriage, D(-8.0f, -outer * 0.86f, -0.45f), D(6.8f, outer * 0.86f, MuTrussFoot), ref a);
+            AddBox("body", HullPart.Body, D(LtX0 - LtWall, -outer, -0.3f), D(LtX1 + LtWall, outer, LtLoftZ), ref a);
+            AddBox("belly", HullPart.Undercarriage, D(-8.0f, -outer * 0.86f, -0.45f), D(6.8f, outer * 0.86f, -0.3f), ref a);
             AddBox("door_hood", HullPart.Body, D(-9.68f, -2.25f, LtLoftZ), D(LtX0 - LtWall, 2.25f, 4.35f), ref a);
             // Reaches to −outer on the terminal side to cover the dormer, but only to the loft
             // wall plus 0.15 on the far side.
@@ -735,7 +731,7 @@ namespace NewShip.Core
             const float ceiling = MuCeiling + MuRoof;
             // Truss geometry: the side rails lie between ±4.74 and ±5.0 across and rise to a
             // height of 4.78.
-            const float axle = 4.74f, axleH = 5.0f, axleH2 = 4.78f;
+            const float railIn = 4.74f, railOut = 5.0f, railTop = 4.78f;
             var a = new MuleBuild { s = new HullSpec
             {
                 Id = HullId.Mule, DisplayName = "Mule", Built = false,
@@ -754,10 +750,10 @@ namespace NewShip.Core
             AddSocket("Lever", D(8.52f, 2.2f, 1.32f), 180, "StartGameLever", 1f, ref a);
             AddSocket("Clipboard", D(8.95f, 3.7f, 1.0799999f), 180, "ClipboardManual", 1f, ref a);
             AddSocket("MagnetLever", D(8.12f, 1.95f, 0.5f), 180, "MagnetLever", 1f, ref a);
-            AddSocket("ShipCamera", D(9.0f, -2.0f, LtDeckH), -160, "Cameras/ShipCamera", 1f, ref a);
-            AddSocket("DoorCamera", D(-9.3f, -3.0f, LtDeckH), 180, "Cameras/FrontDoorSecurityCam", 1f, ref a);
+            AddSocket("ShipCamera", D(9.0f, -2.0f, 3.6f), -160, "Cameras/ShipCamera", 1f, ref a);
+            AddSocket("DoorCamera", D(-9.3f, -3.0f, 3.6f), 180, "Cameras/FrontDoorSecurityCam", 1f, ref a);
             AddSocket("DoorPanel", D(-8.55f, -2.65f, 1.5f), 0, "AnimatedShipDoor/HangarDoorButtonPanel", 1f, ref a);
-            AddSocket("LightSwitch", D(-8.55f, 2.65f, MuHatchHalf), 0, "LightSwitchContainer", 1f, ref a);
+            AddSocket("LightSwitch", D(-8.55f, 2.65f, 1.4f), 0, "LightSwitchContainer", 1f, ref a);
             AddSocket("Closet", D(-7.3f, -halfw + 0.51f + 0.05f, 0), -90, "StorageCloset", 1f, ref a);
             AddSocket("SuitRack", a.s.SuitRackStart, 0f, "StartOfRound.rightmostSuitPosition", 1f, ref a);
             AddSocket("FileCabinet", D(4.75f, -halfw + 0.55f, 0), -90, "FileCabinet", 1f, ref a);
@@ -774,7 +770,7 @@ namespace NewShip.Core
             for (int i = 0; i < 4; i++)
                 AddSocket("Spawn" + (i + 1), D(-6.0f + (i / 2) * 1.0f, i % 2 == 0 ? -0.6f : 0.6f, 0f), 0, "StartOfRound.playerSpawnPositions[" + i + "]", 1f, ref a);
             for (int i = 0; i < 11; i++)
-                AddSocket("InsidePos" + (i + 1), D(LtCornerAft + i * DesignToShipX, i % 2 == 0 ? -0.35f : 0.35f, 0.1f), 0, "StartOfRound.insideShipPositions[" + i + "]", 1f, ref a);
+                AddSocket("InsidePos" + (i + 1), D(-7.6f + i * 1.3f, i % 2 == 0 ? -0.35f : 0.35f, 0.1f), 0, "StartOfRound.insideShipPositions[" + i + "]", 1f, ref a);
 
             var truss = MuTrussX;
             // The body reaches 0.03 above the roof top (4.3).
@@ -782,11 +778,11 @@ namespace NewShip.Core
             AddBox("belly", HullPart.Undercarriage, D(-8.55f, -outer + 0.4f, -0.45f), D(9.35f, outer - 0.4f, MuTrussFoot), ref a);
             // Side rails of the roof lattice run the full length from the first to the last truss,
             // plus half a truss width.
-            AddBox("truss_T", HullPart.Body, D(truss[0] - 0.13f, -axleH, MuTrussFoot), D(truss[3] + 0.13f, -axle, axleH2), ref a);
-            AddBox("truss_F", HullPart.Body, D(truss[0] - 0.13f, axle, MuTrussFoot), D(truss[3] + 0.13f, axleH, axleH2), ref a);
+            AddBox("truss_T", HullPart.Body, D(truss[0] - MuTrussHalf, -railOut, MuTrussFoot), D(truss[3] + MuTrussHalf, -railIn, railTop), ref a);
+            AddBox("truss_F", HullPart.Body, D(truss[0] - MuTrussHalf, railIn, MuTrussFoot), D(truss[3] + MuTrussHalf, railOut, railTop), ref a);
             // Crossbars lie over each truss x from 4.52 to 4.78 high, spanning both side rails.
             for (int i = 0; i < truss.Length; i++)
-                AddBox("truss_top" + i, HullPart.Body, D(truss[i] - 0.13f, -axleH, 4.52f), D(truss[i] + 0.13f, axleH, axleH2), ref a);
+                AddBox("truss_top" + i, HullPart.Body, D(truss[i] - MuTrussHalf, -railOut, 4.52f), D(truss[i] + MuTrussHalf, railOut, railTop), ref a);
             // A box above the door reaching from 3.65 to 0.2 over the roof.
             AddBox("shutter_box", HullPart.Body, D(-9.6f, -2.7f, 3.65f), D(MuX0 - MuWall, 2.7f, ceiling + 0.2f), ref a);
             AddBox("rear_hatch", HullPart.Body, D(MuX1 + MuWall, -1.5f, 0), D(10.1f, 1.5f, 3.1f), ref a);
@@ -794,7 +790,7 @@ namespace NewShip.Core
             // to 5.4.
             foreach (var side in new[] { -1f, 1f })
                 AddBox(side < 0 ? "flood_T" : "flood_F", HullPart.Body, D(truss[0] - 0.4f, side * 4.47f, MuTrussTop), D(truss[0] + 0.4f, side * 5.27f, 5.4f), ref a);
-            AddBox("beacon", HullPart.Body, D(truss[3] - 0.1f, -0.1f, axleH2), D(truss[3] + 0.1f, 0.1f, 5.1f), ref a);
+            AddBox("beacon", HullPart.Body, D(truss[3] - 0.1f, -0.1f, railTop), D(truss[3] + 0.1f, 0.1f, 5.1f), ref a);
 
             AddSolid("side_T", MuX0 - MuWall, -outer, 0f, MuX1 + MuWall, -halfw, MuCeiling, ref a);
             AddSolid("side_F", MuX0 - MuWall, halfw, 0f, MuX1 + MuWall, outer, MuCeiling, ref a);
@@ -811,8 +807,7 @@ namespace NewShip.Core
             // 1.05 high.
             AddSolid("console", MuConsoleX0, MuConsoleY0, 0f, MuX1, halfw, MuConsoleTop, ref a);
             // The shelf runs differ: the terminal run is x −3.0 to 3.8, the far run −3.6 to 4.4,
-            // both 0.75 deep and 2.75 high, matching MuShelfTop, the suit rack height used by
-            // every hull.
+            // both 0.75 deep and 2.75 high, the suit rack height of every hull.
             AddSolid("shelves_T", MuShelfTX0, -halfw, 0f, MuShelfTX1, -halfw + MuShelfD, MuShelfTop, ref a);
             AddSolid("shelves_F", MuShelfFX0, halfw - MuShelfD, 0f, MuShelfFX1, halfw, MuShelfTop, ref a);
             AddSolid("lamps", -7.9f, -0.17f, 3.925f, 8.8f, 0.17f, MuCeiling, ref a);

@@ -20,7 +20,7 @@ namespace NewShip.Core
         private static Box3 B(float x0, float y0, float z0, float x1, float y1, float z1)
             => Box3.FromMinMax(new Vec3(x0, y0, z0), new Vec3(x1, y1, z1));
 
-        /// <summary>The 16 root objects named in RoutedShip.OBJECTS (world-space centre).</summary>
+        /// <summary>The 16 root objects (world-space centre).</summary>
         public static readonly Dictionary<string, Obj> All = new Dictionary<string, Obj>
         {
             ["Terminal"] = new Obj(new Vec3(6.176f, 1.015f, -9.141f), new[]
@@ -412,7 +412,7 @@ namespace NewShip.Core
             ["Cameras/FrontDoorSecurityCam"] = (new Vec3(-7.508f, 3.949f, -3.980f), 137.70f),
         };
 
-        /// <summary>Every known world path, for RootIds resolution (from hierarchy.txt).</summary>
+        /// <summary>Every known world path (from hierarchy.txt).</summary>
         public static readonly string[] Paths =
         {
             "ShipLandingTurbulence", "ShipInnerRoomBoundsTrigger", "PlacementBlockers",
