@@ -35,16 +35,16 @@ namespace NewShip
 
         private static void Fit(AutoParentToShip root)
         {
-            var mallet = root.transform.Find("HornMesh");
+            var mesh = root.transform.Find("HornMesh");
             var ship = Applier.Ship;
-            if (mallet == null || ship == null) return;
+            if (mesh == null || ship == null) return;
             // With no Applier instance the vanilla layout is used.
             var hull = Applier.Instance != null ? Current.Hull : HullId.Vanilla;
             // Local maps a ship-space point into the root's local space: take away the root's
             // position offset, then undo its rotation offset.
             var inverse = Quaternion.Inverse(Quaternion.Euler(root.rotationOffset));
             Vector3 Local(Vec3 p) => inverse * (new Vector3(p.X, p.Y, p.Z) - root.positionOffset);
-            mallet.localPosition = Local(HornLayout.MeshPivot(hull));
+            mesh.localPosition = Local(HornLayout.MeshPivot(hull));
 
             var cord = root.GetComponentInChildren<PlaceableShipObject>(true);
             if (cord == null || cord.parentObjectSecondary == null) return;

@@ -19,8 +19,8 @@ namespace NewShip
         private const string ReseatMsg = "NewShip.Reseat";
 
         /// <summary>
-        /// Seconds since each client joined, or since the last hull swap; the host never appears
-        /// here.
+        /// When each client joined, or the last hull swap, in realtimeSinceStartup seconds; the host
+        /// never appears here.
         /// </summary>
         private static readonly Dictionary<ulong, float> joinedAt = new Dictionary<ulong, float>();
         /// <summary>
@@ -199,7 +199,7 @@ namespace NewShip
         {
             using var w = new FastBufferWriter(8, Allocator.Temp);
             // Written as an int so the host's ack handler reads it back with the same size.
-            int v = (int)fly; w.WriteValueSafe(v);
+            w.WriteValueSafe((int)fly);
             NM.CustomMessagingManager.SendNamedMessage(AckMsg, NetworkManager.ServerClientId, w, NetworkDelivery.Reliable);
         }
 

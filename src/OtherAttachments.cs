@@ -78,9 +78,9 @@ namespace NewShip
                 // The inverse teleporter (19) has its own pad.
                 var pad = U(PurchasedFixtures.ConsoleButton(hull, root.unlockableID == 19));
                 // Less the ButtonAnimContainer's own offset, so the button itself lands on the pad.
-                var pressline = container.localRotation * Vector3.Scale(container.localScale, animContainer.localPosition);
+                var animOffset = container.localRotation * Vector3.Scale(container.localScale, animContainer.localPosition);
                 // The pad is given in ship space, so the root's position offset comes off first.
-                container.localPosition = ShipToRoot(pad - root.positionOffset) - pressline;
+                container.localPosition = ShipToRoot(pad - root.positionOffset) - animOffset;
             }
             var lead = container.Find("LongCord")?.GetComponent<Renderer>();
             // The long cord is hidden on every new hull and handed to Restore first.

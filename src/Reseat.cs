@@ -25,7 +25,7 @@ namespace NewShip
         /// Height above the hull floor that a floor ray starts from
         private const float RayTop = 2.2f;
         /// Enough to try every spot along every wall, and to give up quickly on a ship the piece cannot fit on
-        private const float MaxTries = 900f;
+        private const int MaxTries = 900;
 
         /// Top-level names of the vanilla ship's parts
         private static readonly HashSet<string> VanillaTop = new HashSet<string>(VanillaBoxes.Paths.Select(p => p.Split('/')[0]));
@@ -62,7 +62,7 @@ namespace NewShip
         {
             // Only the host acts, and only while flying a built hull. Indices with no spawned
             // object are ignored.
-            if (!sor.IsServer || Flying == null || !sor.SpawnedShipUnlockables.TryGetValue(index, out UnityEngine.GameObject obj) || obj == null) return;
+            if (!sor.IsServer || Flying == null || !sor.SpawnedShipUnlockables.TryGetValue(index, out GameObject obj) || obj == null) return;
             var placeable = obj.GetComponentInChildren<PlaceableShipObject>();
             if (placeable != null && !WeaponsRack(placeable)) deliveredFurniture.Add(index);
         }
@@ -100,10 +100,10 @@ namespace NewShip
                 if (Vector3.Dot(h.normal, -dir) < 0.7f) continue;
                 if (h.collider == p.placeObjectCollider) continue;
                 if (p.parentObject != null && h.transform.IsChildOf(p.parentObject.transform)) continue;
-                var structure = Furnish(h.collider);
+                var furniture = IsFurniture(h.collider);
                 // Furniture is accepted only when `counter` is set. Anything else must be under
                 // the ship, so terrain and outside objects never count.
-                if (structure ? !counter : !h.transform.IsChildOf(Ship)) continue;
+                if (furniture ? !counter : !h.transform.IsChildOf(Ship)) continue;
                 hit = h;
             }
             return hit.collider != null;
@@ -317,12 +317,12 @@ namespace NewShip
             return c.GetComponentInParent<GrabbableObject>() != null ||
                    c.GetComponentInParent<PlayerControllerB>() != null ||
                    c.GetComponentInParent<EnemyAI>() != null ||
-                   Furnish(c) ||
+                   IsFurniture(c) ||
                    c.gameObject.layer == 26;
         }
 
         /// Furniture and objects that follow the ship
-        private static bool Furnish(Collider c) =>
+        private static bool IsFurniture(Collider c) =>
             c.GetComponentInParent<AutoParentToShip>() != null || c.GetComponentInParent<PlaceableShipObject>() != null;
 
         private static bool UnderFloor(Bounds b, PlaceableShipObject self)
@@ -360,13 +360,13 @@ namespace NewShip
             {
                 var trigger = d != null ? d.GetComponent<Collider>() : null;
                 if (trigger == null || !trigger.enabled || !bounds.Intersects(trigger.bounds)) continue;
-                if (trigger.GetComponentInParent<PlayerControllerB>() != null || trigger.GetComponentInParent<GrabbableObject>() != null || trigger.GetComponentInParent<EnemyAI>() != null || Furnish(trigger)) continue;
+                if (trigger.GetComponentInParent<PlayerControllerB>() != null || trigger.GetComponentInParent<GrabbableObject>() != null || trigger.GetComponentInParent<EnemyAI>() != null || IsFurniture(trigger)) continue;
                 var box = trigger.bounds;
                 // Expand grows the size, so this adds 0.25 on each side in x and z.
                 box.Expand(new Vector3(0.5f, 0f, 0.5f));
                 list.Add(box);
             }
-            Spot(Sor.shipDoorNode, RayTop);
+            Spot(Sor.shipDoorNode, 2.2f);
             if (Sor.playerSpawnPositions != null) foreach (var t in Sor.playerSpawnPositions) Spot(t, 0.9f);
             return list;
         }
@@ -700,8 +700,8 @@ namespace NewShip
                 try
                 {
                     var names = new List<string>();
-                    var lost = Strays(names);
-                    if (lost > 0) Plugin.Log.LogInfo($"{Flying?.DisplayName}: moved {lost} other object(s) inside: {string.Join(", ", names)}");
+                    var moved = Strays(names);
+                    if (moved > 0) Plugin.Log.LogInfo($"{Flying?.DisplayName}: moved {moved} other object(s) inside: {string.Join(", ", names)}");
                 }
                 catch (Exception e)
                 {
@@ -735,16 +735,16 @@ namespace NewShip
             if (Sor == null || Ship == null) return "not in a game";
             if (NetworkManager.Singleton != null && NetworkManager.Singleton.IsServer)
             {
-                var sure = Furniture(Placed(), out var stuck);
-                Sync(sure);
+                var seated = Furniture(Placed(), out var stuck);
+                Sync(seated);
                 var scrap = SaveFix.DropStrayScrap();
                 var moved = Strays();
                 Net.SendReseat();
-                Plugin.Log.LogInfo($"Re-seat now: {sure.Count} furniture moved ({stuck} with no clear spot), {moved} other objects, {scrap} scrap");
-                return $"re-seated {sure.Count} furniture, {moved} other objects and {scrap} scrap for everyone";
+                Plugin.Log.LogInfo($"Re-seat now: {seated.Count} furniture moved ({stuck} with no clear spot), {moved} other objects, {scrap} scrap");
+                return $"re-seated {seated.Count} furniture, {moved} other objects and {scrap} scrap for everyone";
             }
-            var near = Strays();
-            return $"re-seated {near} other objects on your screen; the host moves furniture and scrap";
+            var strays = Strays();
+            return $"re-seated {strays} other objects on your screen; the host moves furniture and scrap";
         }
 
         /// Called by Net when the host ran Now: everyone re-seats their own scrap and stray objects

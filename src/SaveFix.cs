@@ -70,13 +70,13 @@ internal static class SaveFix
         // An unchanged vanilla ship needs no re-seating or sweep and logs nothing.
         if (!swapped && Current.Hull == HullId.Vanilla) { return; }
 
-        List<PlaceableShipObject> cleared = Reseat.Furniture(placed, out int failed);
+        List<PlaceableShipObject> reseated = Reseat.Furniture(placed, out int failed);
         int strayed = DropStrayScrap();
 
         Plugin.Log.LogInfo($"{Current.Spec?.DisplayName ?? "Vanilla ship"}: save last flew {(HullId)saved}; " +
                            $"{boxed} pieces put in storage, {reset} moved pieces reset, " +
                            $"{remembered} put back where players had them on this ship, " +
-                           $"{cleared.Count} pieces re-seated ({failed} with no clear spot), {strayed} scrap moved inside");
+                           $"{reseated.Count} pieces re-seated ({failed} with no clear spot), {strayed} scrap moved inside");
     }
 
     /// <summary>
@@ -118,12 +118,12 @@ internal static class SaveFix
         }
         Physics.SyncTransforms();
 
-        List<PlaceableShipObject> cleared = Reseat.Furniture(placed, out int failed);
+        List<PlaceableShipObject> reseated = Reseat.Furniture(placed, out int failed);
         int strayed = DropStrayScrap();
         if (host) { Reseat.RecallSoon(Current.Hull); }
 
         Plugin.Log.LogInfo($"{Current.Spec?.DisplayName ?? "vanilla ship"} (was {was}): {reset} moved pieces reset, " +
-                           $"{cleared.Count} pieces re-seated ({failed} with no clear spot), {strayed} scrap moved inside");
+                           $"{reseated.Count} pieces re-seated ({failed} with no clear spot), {strayed} scrap moved inside");
     }
 
     /// <summary>
