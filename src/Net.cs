@@ -275,7 +275,7 @@ namespace NewShip
         [HarmonyPatch("OnShipLandedMiscEvents")]
         private static void HideConsoleHelmet()
         {
-            var part = Applier.Ship?.Find("ScavengerModelSuitParts/Circle.001");
+            var part = Applier.Ship?.Find(Vanilla.ConsoleHelmetPath);
             if (part == null) return;
             foreach (var r in part.GetComponentsInChildren<Renderer>(true)) r.enabled = false;
             foreach (var c in part.GetComponentsInChildren<Collider>(true)) c.enabled = false;

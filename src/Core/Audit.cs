@@ -44,8 +44,8 @@ public static class Audit
             // even if a later list names it. Layer 26 counts as ghost only for non-mesh parts.
             if (ghosts.Contains(p.Layer)) { results.Add(new(p, Fate.Unseen, p.Box, "layer " + p.Layer)); continue; }
 
-            if (Under(p.Path, "ScavengerModelSuitParts/Circle.001"))
-            { results.Add(new(p, mesh ? Fate.Hidden : Fate.CollidersOff, p.Box, "ScavengerModelSuitParts/Circle.001")); continue; }
+            if (Under(p.Path, Vanilla.ConsoleHelmetPath))
+            { results.Add(new(p, mesh ? Fate.Hidden : Fate.CollidersOff, p.Box, Vanilla.ConsoleHelmetPath)); continue; }
 
             string gone = Vanilla.Deactivate.Concat(Vanilla.PorchOff).FirstOrDefault(r => Under(p.Path, r));
             if (gone != null) { results.Add(new(p, Fate.Off, p.Box, gone)); continue; }

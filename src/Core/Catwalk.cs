@@ -138,7 +138,7 @@ public static class Catwalk
 	/// </summary>
 	public static float StairPitch => (float)(Math.Atan2(Rise, Going) * 180 / Math.PI);
 
-	// ---------------- port witness ----------------
+	// ---------------- per-hull specs ----------------
 
 	public static CatwalkSpec? For(HullId id) => id switch
 	{
@@ -218,11 +218,11 @@ public static class Catwalk
 			if (end > xRear)
 				parts.Add(Deck($"Arm{tag}{parts.Count}", side, xRear, end, s.DeckIn, outer, Bot, DeckTop));
 
-			Rail(parts, "RailBack" + tag, side, s.BackX, s.BackX + 0.06f, LadderGap, outer);
-			Rail(parts, "RailOuter" + tag, side, s.BackX, end, outer - 0.06f, outer);
+			Rail(parts, "RailBack" + tag, side, s.BackX, s.BackX + RailW, LadderGap, outer);
+			Rail(parts, "RailOuter" + tag, side, s.BackX, end, outer - RailW, outer);
 			// Closes the step between deck and stair inner edge only when it is wider than 0.05.
 			if (s.StairIn > s.DeckIn + 0.05f)
-				Rail(parts, "RailEnd" + tag, side, end - 0.06f, end, s.DeckIn, s.StairIn);
+				Rail(parts, "RailEnd" + tag, side, end - RailW, end, s.DeckIn, s.StairIn);
 		}
 		return parts;
 	}
@@ -309,7 +309,7 @@ public static class Catwalk
 		{
 			float top = TreadTop(i);
 			parts.Add(CatwalkPart.FromMinMax($"Tread{tag}{i}", CatwalkKind.Grate,
-				x0 + i * Going, side * yi, top - 0.05f, x0 + (i + 1) * Going, side * yo, top));
+				x0 + i * Going, side * yi, top - TreadT, x0 + (i + 1) * Going, side * yo, top));
 		}
 
 		float pitch = StairPitch;
@@ -324,13 +324,13 @@ public static class Catwalk
 		// len is the length along the pitch: five treads run 1.5, about 1.80 along the slope.
 		float run = n * Going, len = run / ca, mid = x0 + run * 0.5f;
 
-		float patNo = x0 - 0.02f, patFo = x0 + run + 0.52500004f;
-		float patMid = (patNo + patFo) * 0.5f;
+		float rampX0 = x0 - 0.02f, rampX1 = x0 + run + 0.52500004f;
+		float rampMid = (rampX0 + rampX1) * 0.5f;
 		// The ramp top sits BlockT above the slope line and overhangs both ends of the treads.
-		float patZ = Dip(patMid) + BlockT;
+		float rampZ = Dip(rampMid) + BlockT;
 		parts.Add(new CatwalkPart($"Ramp{tag}", CatwalkKind.Ramp,
-			new(patMid - sa * DeckT * 0.5f, yc, patZ - ca * DeckT * 0.5f),
-			new((patFo - patNo) / ca, width, DeckT), pitch, false));
+			new(rampMid - sa * DeckT * 0.5f, yc, rampZ - ca * DeckT * 0.5f),
+			new((rampX1 - rampX0) / ca, width, DeckT), pitch, false));
 
 		foreach ((float y, string yt) in new[] { (side * (yi + 0.02f), "In"), (side * (yo - 0.02f), "Out") })
 		{
@@ -377,10 +377,10 @@ public static class Catwalk
 				pts.Add((xa + (xb - xa) * i / steps, ya + (yb - ya) * i / steps));
 		}
 
-		float mid = (s.DeckIn + s.Outer) * 0.5f, min = (s.BackX + s.RearX) * 0.5f;
-		Seg(s.EndT - 0.05f, -mid, min, -mid);
-		Seg(min, -mid, min, mid);
-		Seg(min, mid, s.EndF - 0.05f, mid);
+		float mid = (s.DeckIn + s.Outer) * 0.5f, turnX = (s.BackX + s.RearX) * 0.5f;
+		Seg(s.EndT - 0.05f, -mid, turnX, -mid);
+		Seg(turnX, -mid, turnX, mid);
+		Seg(turnX, mid, s.EndF - 0.05f, mid);
 
 		return pts;
 	}

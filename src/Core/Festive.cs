@@ -71,13 +71,13 @@ public static class Festive
         foreach (var s in h.Sockets)
             if (s.Drives == "CrewAwards plaque wall")
             {
-                var az = s.Pos;
+                var pos = s.Pos;
                 // The keep box is 0.6 thick along the axis the socket faces and 2.6 wide across
                 // it. Its height runs from y 0.8 to 3.2, around y = 2.
-                var nd = Math.Abs(s.Facing.X) > .5f ? new Vec3(.3f, 1.2f, 1.3f) : new Vec3(1.3f, 1.2f, .3f);
+                var ext = Math.Abs(s.Facing.X) > .5f ? new Vec3(.3f, 1.2f, 1.3f) : new Vec3(1.3f, 1.2f, .3f);
                 r.Keep.Add(Box3.FromMinMax(
-                    new Vec3(az.X, 2f, az.Z) - nd,
-                    new Vec3(az.X, 2f, az.Z) + nd));
+                    new Vec3(pos.X, 2f, pos.Z) - ext,
+                    new Vec3(pos.X, 2f, pos.Z) + ext));
             }
             else AddParts(r, s.Name, Layout.Place(s), s.Facing);
         var suits = Layout.Suits(h, h.SuitCapacity);
@@ -130,7 +130,7 @@ public static class Festive
         var midZ = (lo.Z + hi.Z) / 2f;
         // long, thin, full-height interior pieces are walls
         foreach (var wb in h.Interior.Select(w => w.Box)
-                     .Where(w => w.Size.X > TriggerKeep * len && w.Size.Z < TriggerKeep && w.Max.Y > 2f))
+                     .Where(w => w.Size.X > .4f * len && w.Size.Z < .4f && w.Max.Y > 2f))
         {
             // A piece counts as a side wall only if it lies wholly on one side of the middle and
             // its outer face is within 0.3 of the hull side. The wall line can only move inward
@@ -160,11 +160,11 @@ public static class Festive
             Box3? SolidNamed(string n) => r.Solids.Where(o => o.Name == n).Select(o => (Box3?)o.Box).FirstOrDefault();
             var aft = SolidNamed("loft_aft");
             var fwd = SolidNamed("loft_fwd");
-            var r2 = SolidNamed("loft_T");
-            var fl = SolidNamed("loft_F");
+            var loftT = SolidNamed("loft_T");
+            var loftF = SolidNamed("loft_F");
             // All four loft solids are needed to bound the upper floor.
-            if (aft.HasValue && fwd.HasValue && r2.HasValue && fl.HasValue)
-                r.UpperFloors.Add((aft.Value.Min.Y, aft.Value.Max.X, fwd.Value.Min.X, r2.Value.Max.Z, fl.Value.Min.Z));
+            if (aft.HasValue && fwd.HasValue && loftT.HasValue && loftF.HasValue)
+                r.UpperFloors.Add((aft.Value.Min.Y, aft.Value.Max.X, fwd.Value.Min.X, loftT.Value.Max.Z, loftF.Value.Min.Z));
         }
         r.EaveX0 = lo.X; r.EaveX1 = hi.X;
         r.EaveY = eaveY;
@@ -177,7 +177,7 @@ public static class Festive
             var b = p.Bounds;
             if (id == HullId.BattleBus && p.Name == "body") continue;
             // A reference comparison, so the proxy is excluded from its own cut list.
-            var seen = bodies.Where(o => (object)o != p)
+            var seen = bodies.Where(o => o != p)
                 .Where(o => Math.Abs(o.Bounds.Min.Y - b.Max.Y) < .15f && o.Bounds.Size.X * o.Bounds.Size.Z >= 2)
                 .ToList();
             var free = new List<Box3> { Box3.FromMinMax(
@@ -186,11 +186,11 @@ public static class Festive
             foreach (var o in seen)
                 free = free.SelectMany(f => Cut(f, o.Bounds)).ToList();
             // Pieces narrower than 0.4 on either axis after cutting are dropped.
-            r.Roofs.AddRange(free.Where(pc => pc.Size.X >= TriggerKeep && pc.Size.Z >= TriggerKeep));
+            r.Roofs.AddRange(free.Where(pc => pc.Size.X >= .4f && pc.Size.Z >= .4f));
         }
 
-        var roof = h.Socket("DoorPanel");
-        var front = roof != null && roof.Pos.Z < -6.67f;
+        var doorPanel = h.Socket("DoorPanel");
+        var front = doorPanel != null && doorPanel.Pos.Z < Catalog.RoomCentreZ;
         var spot = Catalog.D(0f, front ? 2.9f : -2.9f, 0f).Z;
         // The wreath sits past the door-end wall by the eave overhang plus 0.06.
         r.DoorWreath = new Vec3(lo.X - (eaveHalf - half) - .06f, 2.7f, spot);
@@ -457,7 +457,7 @@ public static class Festive
         // Seeding from the tree's x gives the same presents for the same spot on every run. Six
         // presents fan out around the facing, about 0.42 rad apart with up to ±0.075 of jitter, at
         // 0.75 to 1.0 times Size out.
-        var rnd = new System.Random(1225 + (int)(d.Pts[0].X * 100f));
+        var rnd = new Random(1225 + (int)(d.Pts[0].X * 100f));
         var c = d.Pts[0];
         var spots = new List<Vec3>();
         var face = (float)Math.Atan2(d.Out.Z, d.Out.X);
@@ -578,7 +578,7 @@ public static class Festive
         if (r.Bunks is { } bb)
         {
             // Bodies are skipped, since the stockings hang on the bunks themselves.
-            string SpotOk(Deco c) => Boxes(c).Select(b => Blocker(r, b, false)).FirstOrDefault(x => x != null);
+            string WhyBlocked(Deco c) => Boxes(c).Select(b => Blocker(r, b, false)).FirstOrDefault(x => x != null);
             var mid = (r.DoorX + r.FrontX) / 2f;
             var minFirst = Math.Abs(bb.Min.X - mid) < Math.Abs(bb.Max.X - mid);
             foreach (var atMin in new[] { minFirst, !minFirst })
@@ -587,11 +587,11 @@ public static class Festive
                 // The stockings hang 0.62 of the way up the bunks. The four of them sit at 0.17,
                 // 0.39, 0.61 and 0.83 of the bunks' depth.
                 var y = bb.Min.Y + bb.Size.Y * .62f;
-                var hi = new Deco { Name = "stockings", Kind = DecoKind.Stockings,
+                var stockings = new Deco { Name = "stockings", Kind = DecoKind.Stockings,
                     Pts = Enumerable.Range(0, 4).Select(i => new Vec3(ex, y,
                         bb.Min.Z + bb.Size.Z * (.17f + .22f * i))).ToArray(), Out = new Vec3(atMin ? -1 : 1, 0, 0) };
-                var why = SpotOk(hi);
-                if (why == null) { deco.Add(hi); break; }
+                var why = WhyBlocked(stockings);
+                if (why == null) { deco.Add(stockings); break; }
                 Miss(r, "stockings " + (atMin ? "lo" : "hi"), why);
             }
             // The front side is tried only when neither end took the stockings.
@@ -601,13 +601,13 @@ public static class Festive
                 var minSide = Math.Abs(bb.Min.Z - midZ) < Math.Abs(bb.Max.Z - midZ);
                 var fz = minSide ? bb.Min.Z : bb.Max.Z;
                 var y = bb.Min.Y + bb.Size.Y * .62f;
-                // The x positions step by GarlandOff, giving 0.26, 0.42, 0.58 and 0.74 of the
-                // bunks' length.
-                var hi = new Deco { Name = "stockings", Kind = DecoKind.Stockings,
+                // The x positions step by 0.16, giving 0.26, 0.42, 0.58 and 0.74 of the bunks'
+                // length.
+                var stockings = new Deco { Name = "stockings", Kind = DecoKind.Stockings,
                     Pts = Enumerable.Range(0, 4).Select(i => new Vec3(
-                        bb.Min.X + bb.Size.X * (.26f + GarlandOff * i), y, fz)).ToArray(), Out = new Vec3(0, 0, minSide ? -1 : 1) };
-                var why = SpotOk(hi);
-                if (why == null) deco.Add(hi); else Miss(r, "stockings front", why);
+                        bb.Min.X + bb.Size.X * (.26f + .16f * i), y, fz)).ToArray(), Out = new Vec3(0, 0, minSide ? -1 : 1) };
+                var why = WhyBlocked(stockings);
+                if (why == null) deco.Add(stockings); else Miss(r, "stockings front", why);
             }
         }
         if (r.Closet is { } cu)
@@ -615,17 +615,17 @@ public static class Festive
             // cd is the closet's depth along its facing.
             var cd = cu.Size.X * Math.Abs(r.ClosetFacing.X) + cu.Size.Z * Math.Abs(r.ClosetFacing.Z);
             var hung = false;
-            foreach (float row_ in new[] { 0f, .15f, .3f })
-            foreach (float side_ in new[] { -1, 1 })
+            foreach (float row in new[] { 0f, .15f, .3f })
+            foreach (float side in new[] { -1, 1 })
             {
                 // Only rows within half the depth, less 0.12, are tried. Once a cane hangs, every
                 // later pass breaks at once.
-                if (hung || row_ > cd / 2 - .12f) break;
-                var along = new Vec3(-r.ClosetFacing.Z, 0, r.ClosetFacing.X) * side_;
-                // The hook is at one side face of the closet, IcicleLen above its centre, stepped
+                if (hung || row > cd / 2 - .12f) break;
+                var along = new Vec3(-r.ClosetFacing.Z, 0, r.ClosetFacing.X) * side;
+                // The hook is at one side face of the closet, 0.45 above its centre, stepped
                 // back from the front by the row.
-                var hook = cu.Center + new Vec3(along.X * cu.Size.X / 2, 0, along.Z * cu.Size.Z / 2) + new Vec3(0f, IcicleLen, 0f)
-                    - r.ClosetFacing * row_;
+                var hook = cu.Center + new Vec3(along.X * cu.Size.X / 2, 0, along.Z * cu.Size.Z / 2) + new Vec3(0f, .45f, 0f)
+                    - r.ClosetFacing * row;
                 var c = new Deco { Name = "candy_cane", Kind = DecoKind.CandyCane, Pts = new[] { hook },
                     Out = along };
                 // Closet pieces are excluded from the extra body check, since the cane hangs on
@@ -636,7 +636,7 @@ public static class Festive
                             .Select(s => s.Name).FirstOrDefault())
                     .FirstOrDefault(x => x != null);
                 if (why == null) { deco.Add(c); hung = true; }
-                else Miss(r, $"candy_cane side {side_} hook {hook}", why);
+                else Miss(r, $"candy_cane side {side} hook {hook}", why);
             }
         }
         // a wreath on each long wall, on a flat stretch as near the middle as is free
@@ -806,7 +806,7 @@ public static class Festive
             { (0f, r.DoorX + 2.6f, r.FrontX, r.WallLoZ, r.WallHiZ) };
         floors.AddRange(r.UpperFloors);
         foreach (var fl in floors)
-            foreach (var gap in new[] { LightsThick, .2f })
+            foreach (var gap in new[] { .08f, .2f })
                 foreach (var loSide in new[] { true, false })
                     for (var x = fl.X0 + (fl.Top > 0f ? rad + .1f : 0f); x <= fl.X1 - rad - .1f; x += .1f)
                     {
